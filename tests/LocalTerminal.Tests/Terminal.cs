@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Telbezo.Palplus.LocalTerminal.Application.Main;
+using Telbezo.Palplus.LocalTerminal.UIFramework;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LocalTerminal.Tests
+{
+    /// <summary>
+    /// The terminal started as Program starts it, on a machine file of the tests, driven by its keys.
+    /// </summary>
+    internal sealed class Terminal : IDisposable
+    {
+        public Terminal(string machineFile = "machine.xml")
+        {
+            Controller = Program.Start(MachinePath(machineFile));
+        }
+
+        public TerminalController Controller { get; private set; }
+
+        public TerminalShell Shell
+        {
+            get { return Controller.TerminalShell; }
+        }
+
+        public static string MachinePath(string machineFile)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Machines", machineFile);
+        }
+
+        public T Screen<T>() where T : class
+        {
+            return Controller.CurrentScreen as T;
+        }
+
+        /// <summary>
+        /// Presses the keys one after the other, letting the terminal work in between.
+        /// </summary>
+        public void Press(params Keys[] keys)
+        {
+            foreach (var key in keys)
+            {
+                Shell.PressKey(key);
+                Pump();
+            }
+        }
+
+        /// <summary>
+        /// Opens the options menu and runs the item whose text starts with <paramref name="text"/>.
+        /// </summary>
+        public void Menu(string text)
+        {
+            Press(Keys.F2);
+            var items = Shell.MenuItems.ToList();
+            var index = items.FindIndex(item => item.StartsWith(text, StringComparison.Ordinal));
+            Assert.True(index >= 0, text + " is not in the menu: " + string.Join(", ", items));
+            for (var i = 0; i < index; i++)
+            {
+                Press(Keys.Down);
+            }
+
+            Press(Keys.Enter);
+        }
+
+        /// <summary>
+        /// Runs the terminal's queue until <paramref name="condition"/> holds (activities run on their own threads).
+        /// </summary>
+        public void Pump(Func<bool> condition = null)
+        {
+            var end = DateTime.Now.AddSeconds(10);
+            do
+            {
+                System.Windows.Forms.Application.DoEvents();
+                System.Threading.Thread.Sleep(5);
+            }
+            while (condition != null && !condition() && DateTime.Now < end);
+        }
+
+        public void Dispose()
+        {
+            Shell.Close();
+            Shell.Dispose();
+        }
+    }
+}
