@@ -50,6 +50,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
             var shell = new TerminalShell();
             var controller = new TerminalController(machineServices, shell, CreateRobotArmModels(machineServices.DataService));
             controller.MainMenuUserActions.Add(new ActivateToolListScreenUserAction(controller, new string[0]));
+            controller.MainMenuUserActions.Add(new ActivateChangeUserRoleScreenUserAction(controller, new string[0]));
             SynchronizationContext.SetSynchronizationContext(new TerminalSynchronizationContext(controller));
             shell.Show();
             controller.ActivateNextScreen(

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Telbezo.Palplus.LocalTerminal.Application.Main;
+using Telbezo.Palplus.LocalTerminal.Application.Screens;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
 using Xunit;
 
@@ -64,6 +65,27 @@ namespace LocalTerminal.Tests
             }
 
             Press(Keys.Enter);
+        }
+
+        /// <summary>
+        /// Types a text on the current text screen with the knob, then confirms it with OK (F1).
+        /// </summary>
+        public void Type(string text)
+        {
+            foreach (var character in text)
+            {
+                Press(Keys.Enter);
+                var current = Screen<EnterTextScreenModel>().Text.Last();
+                var steps = EnterTextScreenModel.Characters.IndexOf(character) - EnterTextScreenModel.Characters.IndexOf(current);
+                for (var i = 0; i < Math.Abs(steps); i++)
+                {
+                    Press(steps > 0 ? Keys.Down : Keys.Up);
+                }
+
+                Press(Keys.Enter);
+            }
+
+            Press(Keys.F1);
         }
 
         /// <summary>
