@@ -36,7 +36,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Extensions
             {
                 logger.Debug(CultureInfo.InvariantCulture, "Adding an extension ExchangeSyringeScreenMenuOption to module screen for {0}.", screen.MachineObject.Name);
                 // The action is bound to the screen that was current when the menu was built.
-                return new ExchangeSyringeManuallyUserAction(screen);
+                return new ExchangeSyringeManuallyUserAction(screen, new string[0]);
             }
             else
             {

@@ -6,10 +6,12 @@ using System.Windows.Forms;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.Base.ParameterFramework;
+using Telbezo.Palplus.LocalTerminal.Application.Extensions;
 using Telbezo.Palplus.LocalTerminal.Application.Screens;
 using Telbezo.Palplus.LocalTerminal.Application.UserActions;
 using Telbezo.Palplus.LocalTerminal.Application.Utilities;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
+using Telbezo.Palplus.LocalTerminal.UIFramework.Extensions;
 using Telbezo.Palplus.PalPlusApi;
 using Telbezo.Palplus.PalPlusObjects.MachineObjects;
 using Telbezo.Palplus.Resources;
@@ -51,6 +53,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
             var controller = new TerminalController(machineServices, shell, CreateRobotArmModels(machineServices.DataService));
             controller.MainMenuUserActions.Add(new ActivateToolListScreenUserAction(controller, new string[0]));
             controller.MainMenuUserActions.Add(new ActivateChangeUserRoleScreenUserAction(controller, new string[0]));
+            TerminalOptionsMenuExtensions.Register(new ExchangeSyringeScreenMenuOption());
             SynchronizationContext.SetSynchronizationContext(new TerminalSynchronizationContext(controller));
             shell.Show();
             controller.ActivateNextScreen(

@@ -94,7 +94,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows {
             {
                 this.AddPage(
                 new SetToolParameterScreenView(),
-                new SetToolParameterScreenModel(this, TerminalResources.StatusText_ExchangeSyringe, this.robotArmModel.MountedTool, true)
+                new SetToolParameterScreenModel(this, TerminalResources.StatusText_ExchangeSyringe, this.robotArmModel.CurrentMountedTool, true)
                 {
                     Title =
                         string.Format(this.culture, TerminalResources.Title_WorkflowPage, this.PageCount + 1, this.pageCount),

@@ -1,0 +1,145 @@
+using System;
+using Telbezo.Palplus.Base.Exceptions;
+using Telbezo.Palplus.LocalTerminal.Application.Main;
+using Telbezo.Palplus.LocalTerminal.Application.Utilities;
+using Telbezo.Palplus.LocalTerminal.UIFramework;
+using Telbezo.Palplus.PalPlusApi;
+using Telbezo.Palplus.PalPlusApi.Task;
+
+namespace Telbezo.Palplus.LocalTerminal.Application.Screens
+{
+    /// <summary>
+    /// Base of the pages of a workflow that work with a robot arm: its activities, the machine state and
+    /// the ways out of the workflow.
+    /// </summary>
+    public abstract class WorkflowScreenModelBase : ApplicationScreenModelBase
+    {
+        private static readonly NLog.Logger logger = NLog.LogManager.GetLogger(typeof(WorkflowScreenModelBase).FullName);
+
+        protected IRobotArmModel robotArmModel;
+
+        protected WorkflowScreenModelBase(ApplicationWorkflowBase workflow)
+        {
+            if (workflow == null)
+            {
+                throw new ArgumentNullException("workflow");
+            }
+
+            Workflow = workflow;
+        }
+
+        public ApplicationWorkflowBase Workflow { get; private set; }
+
+        public new TerminalController Controller
+        {
+            get { return Workflow.Controller; }
+        }
+
+        public IRobotArmModel RobotArmModel
+        {
+            get { return robotArmModel; }
+            set { robotArmModel = value; }
+        }
+
+        public CancellationToken CancellationToken { get; set; }
+
+        /// <summary>
+        /// True while an activity of this page's arm runs.
+        /// </summary>
+        public bool IsUtilityActivityRunning
+        {
+            get { return robotArmModel != null && GetAppropriateExecutor(robotArmModel).IsBusy; }
+        }
+
+        /// <summary>
+        /// Shown after the title description when the machine has two heads.
+        /// </summary>
+        protected string RobotArmSuffix
+        {
+            get
+            {
+                return Controller.MachineServices.ExecutionService.GetStateDescription().IsDualHeadMachine() && robotArmModel != null
+                    ? " (" + robotArmModel.GetRobotArm().Name + ")"
+                    : string.Empty;
+            }
+        }
+
+        public virtual void ExecuteNextPage()
+        {
+            Controller.ActivateNextScreen();
+        }
+
+        public bool IsMachineIdleOrWaiting()
+        {
+            return Controller.MachineServices.ExecutionService.GetStateDescription().IsReadyForActivity();
+        }
+
+        public ActivityTaskScheduler GetAppropriateExecutor(IRobotArmModel robotArm)
+        {
+            return Controller.GetAppropriateExecutor(robotArm);
+        }
+
+        /// <summary>
+        /// Whether the arm's executor can take an activity now.
+        /// </summary>
+        public bool AcquireResource(IRobotArmModel robotArm)
+        {
+            var executor = GetAppropriateExecutor(robotArm);
+            return executor.Enabled && !executor.IsBusy;
+        }
+
+        protected void ShowErrorMessage(string messageKey)
+        {
+            ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, ModelTranslations.FormatMessage(messageKey));
+        }
+
+        /// <summary>
+        /// Moves the arm home (when asked) and closes the workflow.
+        /// </summary>
+        protected void CleanupAndCloseWorkflowAsync(bool moveToHome)
+        {
+            if (moveToHome)
+            {
+                RunMoveToHomeAsync(Controller.CloseWorkflow);
+            }
+            else
+            {
+                Controller.CloseWorkflow();
+            }
+        }
+
+        /// <summary>
+        /// Moves the arm home, then shows the home screen (which ends the workflow).
+        /// </summary>
+        protected void RunMoveToHomeAndShowHomeScreenAsync()
+        {
+            RunMoveToHomeAsync(Controller.ActivateHomeScreen);
+        }
+
+        private void RunMoveToHomeAsync(Action then)
+        {
+            try
+            {
+                var task = new WorkflowAssistant(Controller.MachineServices.DataService, robotArmModel).CreateMoveToHomeTask();
+                task.ContinueWith(new Continuation<IActivityResultData>
+                {
+                    OnFail = failed =>
+                    {
+                        var message = failed.GetLocalizedRuntimeError();
+                        if (message != null)
+                        {
+                            ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, message);
+                        }
+                    },
+                    OnTerminate = terminated => then()
+                }, TaskScheduler.FromCurrentSynchronizationContext());
+                task.Start(GetAppropriateExecutor(robotArmModel));
+            }
+            catch (PalException e)
+            {
+                logger.ErrorException("Could not move home: ", e);
+                then();
+            }
+        }
+    }
+}
