@@ -16,6 +16,21 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Activities
         /// <summary>Homes the drive (argument).</summary>
         public const string HomeDrive = "HomeDrive";
 
+        /// <summary>Moves the needle over the penetration vial of the rack (argument).</summary>
+        public const string CheckPenetrationPosition = "CheckPenetrationPosition";
+
+        /// <summary>Moves the SPME fibre into a vial (rack, index, depth).</summary>
+        public const string SpmeCheckFiberExposure = "SpmeCheckFiberExposure";
+
+        /// <summary>Pulls the SPME fibre out of the object.</summary>
+        public const string SpmeLeaveObject = "SpmeLeaveObject";
+
+        /// <summary>Pulls the needle out of the taught object (object, retract, move up).</summary>
+        public const string LeaveTeachPosition = "LeaveTeachPosition";
+
+        /// <summary>Takes a tool from the park station onto the arm (arm, tool).</summary>
+        public const string ChangeTool = "ChangeTool";
+
         public Activity(string name, params object[] arguments)
         {
             Name = name;

@@ -48,12 +48,12 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
         }
 
         /// <summary>
-        /// Builds the pages and starts the workflow; false when it cannot start.
+        /// Builds the pages and starts the workflow before its first page; false when it cannot start.
         /// </summary>
         public bool StartWorkflow()
         {
             pages.Clear();
-            ActivePageIndex = 0;
+            ActivePageIndex = -1;
             UpdatePages();
             return pages.Count > 0 && StartWorkflowInternal();
         }
@@ -76,7 +76,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
 
         public virtual NavigateAction NavigatePrevious()
         {
-            if (ActivePageIndex == 0)
+            if (ActivePageIndex <= 0)
             {
                 return NavigateAction.CloseWorkflow;
             }

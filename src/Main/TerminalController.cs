@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Telbezo.Palplus.Base;
+using Telbezo.Palplus.LocalTerminal.Application.Screens;
 using Telbezo.Palplus.LocalTerminal.Application.Utilities;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
 using Telbezo.Palplus.PalPlusApi;
@@ -34,9 +36,20 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
             ParkStationModel = new ParkStationModel(machineServices.DataService);
             ImageLocator = new ImageLocator();
             UserRole = AccessLevels.User;
+            ClientId = Guid.NewGuid();
         }
 
         public PalMachineServices MachineServices { get; private set; }
+
+        /// <summary>
+        /// The terminal's identity towards the machine (teaching mode, direct moves).
+        /// </summary>
+        public Guid ClientId { get; private set; }
+
+        /// <summary>
+        /// The status the last closed workflow reported.
+        /// </summary>
+        public TaskListScreenModel.TaskStatus LastWorkflowStatus { get; private set; }
 
         public RobotArmResources RobotResources { get; private set; }
 
@@ -67,6 +80,19 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
         public IMachineExecutionService Locking
         {
             get { return MachineServices.ExecutionService; }
+        }
+
+        /// <summary>
+        /// Closes the running workflow with the status it reports, then shows the home screen when asked.
+        /// </summary>
+        public void CloseWorkflow(TaskListScreenModel.TaskStatus status, bool showHomeScreen)
+        {
+            LastWorkflowStatus = status;
+            CloseWorkflow();
+            if (showHomeScreen)
+            {
+                ActivateHomeScreen();
+            }
         }
 
         public bool StartMaintenanceMode()

@@ -878,7 +878,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             get
             {
-                IMachineObjectData toolMachineObjectData = RobotArmModel.MountedTool;
+                IMachineObjectData toolMachineObjectData = RobotArmModel.CurrentMountedTool;
                 try
                 {
                     toolMachineObjectData = Controller.MachineServices.DataService.GetMachineObject(
@@ -982,7 +982,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             get
             {
-                IMachineObjectData machineTool = RobotArmModel.MountedTool;
+                IMachineObjectData machineTool = RobotArmModel.CurrentMountedTool;
 
                 // The SPME2 type is checked first, then Arrow, then SPME, and the first model that
                 // resolves wins.
@@ -1018,21 +1018,21 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             {
                 if (IsSpme1ToolMounted)
                 {
-                    ToolSPME toolSPME = Controller.MachineServices.DataService.GetMachineObject(RobotArmModel.MountedTool.GetReference(), ParameterFragment.All).ToModelObject<ToolSPME>();
+                    ToolSPME toolSPME = Controller.MachineServices.DataService.GetMachineObject(RobotArmModel.CurrentMountedTool.GetReference(), ParameterFragment.All).ToModelObject<ToolSPME>();
                     SyringeTypeSPME syringeType = Controller.MachineServices.DataService.GetMachineObject(toolSPME.SyringeType.Value, ParameterFragment.Basic).ToModelObject<SyringeTypeSPME>();
                     return new Quantity(syringeType.PenDepthMax.Value, "m");
                 }
 
                 if (IsSpme2ToolMounted)
                 {
-                    ToolSPME2 toolSPME2 = Controller.MachineServices.DataService.GetMachineObject(RobotArmModel.MountedTool.GetReference(), ParameterFragment.All).ToModelObject<ToolSPME2>();
+                    ToolSPME2 toolSPME2 = Controller.MachineServices.DataService.GetMachineObject(RobotArmModel.CurrentMountedTool.GetReference(), ParameterFragment.All).ToModelObject<ToolSPME2>();
                     SyringeTypeSPME2 syringeType = Controller.MachineServices.DataService.GetMachineObject(toolSPME2.SyringeType.Value, ParameterFragment.Basic).ToModelObject<SyringeTypeSPME2>();
                     return new Quantity(syringeType.PenDepthMax.Value, "m");
                 }
 
                 if (IsSpmeArrowToolMounted)
                 {
-                    ToolSPMEArrow toolSPMEArrow = Controller.MachineServices.DataService.GetMachineObject(RobotArmModel.MountedTool.GetReference(), ParameterFragment.All).ToModelObject<ToolSPMEArrow>();
+                    ToolSPMEArrow toolSPMEArrow = Controller.MachineServices.DataService.GetMachineObject(RobotArmModel.CurrentMountedTool.GetReference(), ParameterFragment.All).ToModelObject<ToolSPMEArrow>();
                     SyringeTypeSPMEArrow syringeType = Controller.MachineServices.DataService.GetMachineObject(toolSPMEArrow.SyringeType.Value, ParameterFragment.Basic).ToModelObject<SyringeTypeSPMEArrow>();
                     return new Quantity(syringeType.PenDepthMax.Value, "m");
                 }
@@ -1119,9 +1119,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 return;
             }
 
-            // Leaving only starts an asynchronous task, so the next screen is activated while the
-            // retract is still running.
-            LeavePenetrationPositionAsync(false);
+            // The instruction page that follows leaves the penetration position with its OK action.
             controller.ActivateNextScreen();
         }
 
@@ -1184,7 +1182,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             get
             {
                 // Check if tool is mounted and has 'fiber'-capability
-                return RobotArmModel.IsToolMounted && RobotArmModel.MountedTool.MachineObjectDescription.HasCapability("IToolFiber");
+                return RobotArmModel.IsToolMounted && RobotArmModel.CurrentMountedTool.MachineObjectDescription.HasCapability("IToolFiber");
             }
         }
 
@@ -1196,7 +1194,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             get
             {
                 // Check if tool is mounted ant it's of the requested type
-                return RobotArmModel.IsToolMounted && RobotArmModel.MountedTool.MachineObjectDescription.DescriptionName.Equals("ToolSPMEDescription");
+                return RobotArmModel.IsToolMounted && RobotArmModel.CurrentMountedTool.MachineObjectDescription.DescriptionName.Equals("ToolSPMEDescription");
             }
         }
 
@@ -1208,7 +1206,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             get
             {
                 // Check if tool is mounted ant it's of the requested type
-                return RobotArmModel.IsToolMounted && RobotArmModel.MountedTool.MachineObjectDescription.DescriptionName.Equals("ToolSPME2Description");
+                return RobotArmModel.IsToolMounted && RobotArmModel.CurrentMountedTool.MachineObjectDescription.DescriptionName.Equals("ToolSPME2Description");
             }
         }
 
@@ -1220,7 +1218,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             get
             {
                 // Check if tool is mounted ant it's of the requested type
-                return RobotArmModel.IsToolMounted && RobotArmModel.MountedTool.MachineObjectDescription.DescriptionName.Equals("ToolSPMEArrowDescription");
+                return RobotArmModel.IsToolMounted && RobotArmModel.CurrentMountedTool.MachineObjectDescription.DescriptionName.Equals("ToolSPMEArrowDescription");
             }
         }
 

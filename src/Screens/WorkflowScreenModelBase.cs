@@ -1,4 +1,5 @@
 using System;
+using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Exceptions;
 using Telbezo.Palplus.LocalTerminal.Application.Main;
 using Telbezo.Palplus.LocalTerminal.Application.Utilities;
@@ -64,6 +65,14 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             }
         }
 
+        /// <summary>
+        /// The terminal's identity for the machine's direct moves.
+        /// </summary>
+        protected Guid ClientId
+        {
+            get { return Controller.ClientId; }
+        }
+
         public virtual void ExecuteNextPage()
         {
             Controller.ActivateNextScreen();
@@ -86,6 +95,16 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             var executor = GetAppropriateExecutor(robotArm);
             return executor.Enabled && !executor.IsBusy;
+        }
+
+        protected bool EnterTeachingMode(TeachingMode mode, MachineObjectReference robotArm)
+        {
+            return Controller.MachineServices.ExecutionService.EnterTeachingMode(ClientId, mode, robotArm);
+        }
+
+        protected bool LeaveTeachingMode(MachineObjectReference robotArm)
+        {
+            return Controller.MachineServices.ExecutionService.LeaveTeachingMode(ClientId, robotArm);
         }
 
         protected void ShowErrorMessage(string messageKey)

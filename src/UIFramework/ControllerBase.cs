@@ -84,7 +84,7 @@ namespace Telbezo.Palplus.LocalTerminal.UIFramework
                 return;
             }
 
-            if (workflow != null && screens.Count - 1 == workflowDepth)
+            if (screens[screens.Count - 1].IsWorkflowPage)
             {
                 NavigateWorkflow(workflow.NavigatePrevious());
                 return;
@@ -110,7 +110,7 @@ namespace Telbezo.Palplus.LocalTerminal.UIFramework
         }
 
         /// <summary>
-        /// Starts a workflow and shows its first page; a workflow that refuses to start shows nothing.
+        /// Starts a workflow and navigates to its first page; a workflow that refuses to start shows nothing.
         /// </summary>
         public bool StartWorkflow(IScreenWorkflow screenWorkflow)
         {
@@ -121,7 +121,7 @@ namespace Telbezo.Palplus.LocalTerminal.UIFramework
 
             workflow = screenWorkflow;
             workflowDepth = screens.Count;
-            ShowWorkflowPage();
+            NavigateWorkflow(workflow.NavigateNext());
             return true;
         }
 
@@ -187,6 +187,7 @@ namespace Telbezo.Palplus.LocalTerminal.UIFramework
             }
 
             Push(workflow.ActivePageView, workflow.ActivePage);
+            screens[screens.Count - 1].IsWorkflowPage = true;
         }
 
         private void Push(ScreenViewBase view, IScreenModel model)
@@ -227,6 +228,7 @@ namespace Telbezo.Palplus.LocalTerminal.UIFramework
         {
             public ScreenViewBase View;
             public IScreenModel Model;
+            public bool IsWorkflowPage;
         }
     }
 }

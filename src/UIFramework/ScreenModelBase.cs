@@ -60,6 +60,7 @@ namespace Telbezo.Palplus.LocalTerminal.UIFramework
         public const string StatusTextChanged = "StatusText";
 
         private string title;
+        private string titleDescription;
         private string infoText;
         private IUserAction defaultUserAction;
         private bool isInEditMode;
@@ -98,7 +99,12 @@ namespace Telbezo.Palplus.LocalTerminal.UIFramework
 
         public virtual string TitleDescription
         {
-            get { return null; }
+            get { return titleDescription; }
+            set
+            {
+                titleDescription = value;
+                OnPropertyChanged(TitleChanged);
+            }
         }
 
         public virtual string StatusText

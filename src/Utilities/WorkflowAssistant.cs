@@ -1,5 +1,6 @@
 using System;
 using Telbezo.Palplus.Base;
+using Telbezo.Palplus.Base.Units;
 using Telbezo.Palplus.LocalTerminal.Application.Activities;
 using Telbezo.Palplus.PalPlusApi;
 using Telbezo.Palplus.PalPlusApi.Task;
@@ -38,6 +39,40 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         public Task<IActivityResultData> CreateHomeDriveUtilityTask(MachineObjectReference drive)
         {
             return Create(Activity.HomeDrive, drive);
+        }
+
+        /// <summary>
+        /// Moves the needle over the rack's penetration vial.
+        /// </summary>
+        public Task<IActivityResultData> CreateCheckPenetrationPositionTask(MachineObjectReference rack)
+        {
+            return Create(Activity.CheckPenetrationPosition, rack);
+        }
+
+        /// <summary>
+        /// Moves the SPME fibre into vial <paramref name="index"/> of the rack, <paramref name="depth"/> deep.
+        /// </summary>
+        public Task<IActivityResultData> CreateSpmeCheckFiberExposureTask(MachineObjectReference rack, int index, Quantity depth)
+        {
+            return Create(Activity.SpmeCheckFiberExposure, rack, index, depth);
+        }
+
+        public Task<IActivityResultData> CreateSpmeLeaveObjectTask()
+        {
+            return Create(Activity.SpmeLeaveObject);
+        }
+
+        public Task<IActivityResultData> CreateLeaveTeachPositionTask(MachineObjectReference teachObject, bool retract, bool moveUp)
+        {
+            return Create(Activity.LeaveTeachPosition, teachObject, retract, moveUp);
+        }
+
+        /// <summary>
+        /// Puts the mounted tool back to the park station and takes <paramref name="tool"/> onto the arm.
+        /// </summary>
+        public Task<IActivityResultData> CreateChangeToolTask(MachineObjectReference tool)
+        {
+            return Create(Activity.ChangeTool, robotArm.GetRobotArm().GetReference(), tool);
         }
 
         private static Task<IActivityResultData> Create(string name, params object[] arguments)

@@ -166,6 +166,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows {
             // Both the rack type and the vial type must be set before the penetration depth can be
             // adjusted.
             if (this.rack.RackType.Value == null || this.rack.RackItemType.Value == null) {
+                controller.EndMaintenanceMode();
                 ScreenHelper.ShowInfoDialog(
                     controller.TerminalShell,
                     controller.DefaultDialogTitle,

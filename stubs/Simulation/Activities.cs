@@ -1,6 +1,7 @@
 // Part of the stand-in for the PAL+ machine and its API (not the maker's code).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Exceptions;
@@ -23,6 +24,11 @@ namespace Telbezo.Palplus.Simulation
                 { "MoveToEjectPosition", (m, r, args) => MoveHead(m, Arm(m, r, args), "EjectPosition") },
                 { "MoveToHome", (m, r, args) => MoveHead(m, Arm(m, r, args), "HomePosition") },
                 { "HomeDrive", (m, r, args) => HomeDrive(m, Argument(args, 0)) },
+                { "CheckPenetrationPosition", (m, r, args) => MoveToVial(m, Arm(m, r, new object[0]), Argument(args, 0), null, 0) },
+                { "SpmeCheckFiberExposure", (m, r, args) => MoveToVial(m, Arm(m, r, new object[0]), Argument(args, 0), (int)args[1], ((Quantity)args[2]).ConvertTo("mm").Value) },
+                { "LeaveTeachPosition", (m, r, args) => Retract(m, Arm(m, r, new object[0])) },
+                { "SpmeLeaveObject", (m, r, args) => Retract(m, Arm(m, r, new object[0])) },
+                { "ChangeTool", (m, r, args) => ChangeTool(m, Arm(m, r, args), m.RequireObject(Argument(args, 1))) },
             };
 
         internal static IActivityResultData Execute(SimMachine machine, RobotResources resource, IActivityData activity, WaitHandle abort)
@@ -88,6 +94,61 @@ namespace Telbezo.Palplus.Simulation
 
             return position;
         }
+
+        /// <summary>
+        /// The needle of the arm's mounted tool over vial <paramref name="index"/> of the rack (its rack type's
+        /// PenetrationItemIndex when null), <paramref name="depth"/> mm into it; the result is the head position.
+        /// </summary>
+        private static object MoveToVial(SimMachine machine, SimObject arm, MachineObjectReference rackReference, int? index, double depth)
+        {
+            machine.RequireHomed(arm);
+            RequireTool(machine, arm);
+            var rack = machine.RequireObject(rackReference);
+            var rackType = machine.RequireObject(rack.GetParameter("RackType")?.Value as MachineObjectReference);
+            var item = (index ?? (int)rackType.GetParameter("PenetrationItemIndex").Value) - 1;
+            var columns = (int)rackType.GetParameter("Columns").Value;
+            var pitch = (double)rackType.GetParameter("Pitch").Value;
+            var origin = ((Vector)rackType.GetParameter("Position").Value);
+            machine.StateOf(arm).SetHead(new Vector(
+                new Quantity(origin.X.ConvertTo("mm").Value + item % columns * pitch, "mm"),
+                new Quantity(origin.Y.ConvertTo("mm").Value + item / columns * pitch, "mm"),
+                new Quantity(origin.Z.ConvertTo("mm").Value + depth, "mm")));
+            return machine.StateOf(arm).Head;
+        }
+
+        /// <summary>Z := 0 mm, the needle out of any object; the result is the head position.</summary>
+        private static object Retract(SimMachine machine, SimObject arm)
+        {
+            machine.RequireHomed(arm);
+            machine.StateOf(arm).Set(RobotAxis.Z, new Quantity(0, "mm"));
+            return machine.StateOf(arm).Head;
+        }
+
+        /// <summary>The tool leaves its park station for the arm's adapter; the adapter's tool takes its place.</summary>
+        private static object ChangeTool(SimMachine machine, SimObject arm, SimObject tool)
+        {
+            machine.RequireHomed(arm);
+            var adapter = arm.Children.First(child => child.Description.IsDerivedFrom("AdapterControlDescription"));
+            var station = tool.Parent;
+            foreach (var mounted in adapter.Children.Where(child => child.Description.HasCapability("ITool")).ToList())
+            {
+                Move(mounted, station);
+            }
+
+            Move(tool, adapter);
+            return tool.Reference;
+        }
+
+        private static void Move(SimObject child, SimObject parent)
+        {
+            child.Parent.Children.Remove(child);
+            parent.Children.Add(child);
+            child.Parent = parent;
+        }
+
+        private static SimObject RequireTool(SimMachine machine, SimObject arm) =>
+            arm.SelfAndDescendants().FirstOrDefault(o => o.Description.HasCapability("ITool"))
+                ?? throw new PalOperationFailedException("'" + arm.Name + "' has no tool mounted.", "MessageNoToolMounted", arm.Name);
 
         private sealed class ActivityResult : IActivityResultData
         {

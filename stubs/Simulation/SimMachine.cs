@@ -191,7 +191,7 @@ namespace Telbezo.Palplus.Simulation
 
         internal SimDescription Description { get; }
 
-        internal SimObject Parent { get; }
+        internal SimObject Parent { get; set; }
 
         internal List<ParameterValue> Parameters { get; set; } = new List<ParameterValue>();
 

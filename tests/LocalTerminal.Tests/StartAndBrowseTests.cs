@@ -19,7 +19,7 @@ namespace LocalTerminal.Tests
             {
                 var home = terminal.Screen<ModuleListScreenModel>();
                 Assert.Equal("Modules", terminal.Shell.TitleText);
-                Assert.Equal(new[] { "Incubator 1", "Left Arm", "Park Station", "Rack 1", "Rack Type VT54", "Syringe Type 10uL", "Valve Drive 1", "Vial 2mL" }, home.Items.Select(item => item.Name));
+                Assert.Equal(new[] { "Incubator 1", "Left Arm", "Park Station", "Rack 1", "Rack Type VT54", "SPME Syringe Type", "Syringe Type 10uL", "Valve Drive 1", "Vial 2mL" }, home.Items.Select(item => item.Name));
             }
         }
 
@@ -55,7 +55,7 @@ namespace LocalTerminal.Tests
             {
                 terminal.Menu("Tools");
                 var tools = terminal.Screen<ModuleListScreenModel>();
-                Assert.Equal(new[] { "Syringe 10uL", "Tool 1", "Tool 2", "Tool 10" }, tools.Items.Select(item => item.Name));
+                Assert.Equal(new[] { "SPME Fiber 1", "Syringe 10uL", "Tool 1", "Tool 2", "Tool 10" }, tools.Items.Select(item => item.Name));
                 Assert.Equal("Tools", terminal.Shell.TitleText);
             }
         }

@@ -1,0 +1,102 @@
+using System;
+using Telbezo.Palplus.LocalTerminal.Application.Main;
+using Telbezo.Palplus.LocalTerminal.Application.Utilities;
+using Telbezo.Palplus.LocalTerminal.UIFramework;
+using Telbezo.Palplus.PalPlusApi;
+using Telbezo.Palplus.PalPlusApi.Task;
+using Telbezo.Palplus.Resources;
+
+namespace Telbezo.Palplus.LocalTerminal.Application.Screens
+{
+    /// <summary>
+    /// The tool dialog of a workflow: takes the named tool from the park station onto the arm, then
+    /// continues the workflow in the direction it was going.
+    /// </summary>
+    public class ChangeToolScreenModel : ApplicationScreenModelBase
+    {
+        private readonly string statusText;
+
+        public ChangeToolScreenModel(string statusText)
+        {
+            this.statusText = statusText;
+            DefaultUserAction = new GenericUserAction("ChangeTool", TerminalResources.MenuItem_ChangeTool, ChangeToolAsync, () => true, () => Tool != null && !GetExecutor().IsBusy);
+        }
+
+        /// <summary>
+        /// The direction the workflow goes once the tool is on the arm.
+        /// </summary>
+        public enum WorkflowNavigation
+        {
+            Next,
+            Previous
+        }
+
+        public string InstructionText
+        {
+            get { return InfoText; }
+            set { InfoText = value; }
+        }
+
+        public IMachineObjectData Tool { get; set; }
+
+        public IRobotArmModel RobotArmModel { get; set; }
+
+        public WorkflowNavigation NextNavigation { get; set; }
+
+        public ApplicationWorkflowBase Workflow { get; set; }
+
+        public override string StatusText
+        {
+            get { return statusText; }
+        }
+
+        /// <summary>
+        /// Leaves the dialog; a workflow that has not shown a page yet ends.
+        /// </summary>
+        public override void HandleBackButtonPressed()
+        {
+            Controller.ActivatePreviousScreen();
+            if (Workflow.ActivePage == null)
+            {
+                Controller.AbortWorkflow();
+            }
+        }
+
+        private ActivityTaskScheduler GetExecutor()
+        {
+            return Controller.GetAppropriateExecutor(RobotArmModel);
+        }
+
+        private void ChangeToolAsync()
+        {
+            var task = new WorkflowAssistant(Controller.MachineServices.DataService, RobotArmModel).CreateChangeToolTask(Tool.GetReference());
+            task.ContinueWith(new Continuation<IActivityResultData>
+            {
+                OnFail = failed =>
+                {
+                    var message = failed.GetLocalizedRuntimeError();
+                    if (message != null)
+                    {
+                        ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, message);
+                    }
+                },
+                OnSucceed = succeeded =>
+                {
+                    RobotArmModel.ReloadTool();
+                    Controller.ActivatePreviousScreen();
+                    if (NextNavigation == WorkflowNavigation.Next)
+                    {
+                        Controller.ActivateNextScreen();
+                    }
+                    else
+                    {
+                        Controller.ActivatePreviousScreen();
+                    }
+                },
+                OnTerminate = terminated => OnActionsChanged(EventArgs.Empty)
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+            task.Start(GetExecutor());
+            OnActionsChanged(EventArgs.Empty);
+        }
+    }
+}
