@@ -31,6 +31,9 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Activities
         /// <summary>Takes a tool from the park station onto the arm (arm, tool).</summary>
         public const string ChangeTool = "ChangeTool";
 
+        /// <summary>Moves the mounted tool to the reference point (argument) less its compensation.</summary>
+        public const string CheckReferencePosition = "CheckReferencePosition";
+
         public Activity(string name, params object[] arguments)
         {
             Name = name;

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using Telbezo.Palplus.Base;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
+using Telbezo.Palplus.PalPlusApi.Task;
 
 namespace Telbezo.Palplus.LocalTerminal.Application.Main
 {
@@ -26,6 +28,16 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
         public abstract string Name { get; }
 
         public int ActivePageIndex { get; private set; }
+
+        public ActivityTaskScheduler LeftHeadActivities
+        {
+            get { return Controller.GetExecutor(RobotResources.LeftHead); }
+        }
+
+        public ActivityTaskScheduler RightHeadActivities
+        {
+            get { return Controller.GetExecutor(RobotResources.RightHead); }
+        }
 
         public int PageCount
         {

@@ -19,7 +19,6 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
     {
         private readonly Dictionary<RobotResources, IRobotArmModel> robotArms;
         private readonly Dictionary<RobotResources, ActivityTaskScheduler> executors = new Dictionary<RobotResources, ActivityTaskScheduler>();
-        private readonly List<RobotResources> lockedResources = new List<RobotResources>();
         private readonly CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
         public TerminalController(PalMachineServices machineServices, TerminalShell shell, IDictionary<RobotResources, IRobotArmModel> robotArms)
@@ -27,7 +26,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
         {
             MachineServices = machineServices;
             this.robotArms = new Dictionary<RobotResources, IRobotArmModel>(robotArms);
-            foreach (var resource in this.robotArms.Keys)
+            foreach (var resource in new[] { Base.RobotResources.LeftHead, Base.RobotResources.RightHead })
             {
                 executors[resource] = new ActivityTaskScheduler(machineServices, resource);
             }
@@ -115,8 +114,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
 
         public ActivityTaskScheduler GetExecutor(RobotResources resource)
         {
-            ActivityTaskScheduler executor;
-            return executors.TryGetValue(resource, out executor) ? executor : null;
+            return executors[resource];
         }
 
         public bool LockRoboterResources(IEnumerable<IRobotArmModel> robotArmModels)
@@ -128,21 +126,20 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
                     UnlockRoboterResources();
                     return false;
                 }
-
-                lockedResources.Add(resource);
             }
 
             return true;
         }
 
+        /// <summary>
+        /// Releases the robot resources the terminal locked.
+        /// </summary>
         public void UnlockRoboterResources()
         {
-            foreach (var resource in lockedResources)
+            foreach (var resource in executors.Keys)
             {
                 Locking.UnlockRoboterResource(resource);
             }
-
-            lockedResources.Clear();
         }
 
         private RobotResources GetResource(IRobotArmModel robotArmModel)

@@ -1,3 +1,5 @@
+using Telbezo.Palplus.Base;
+using Telbezo.Palplus.Base.Mathematics;
 using Telbezo.Palplus.PalPlusApi;
 
 namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
@@ -16,6 +18,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         bool IsRobotArmCalibrated { get; }
 
         bool IsRobotArmHomed { get; }
+
+        Vector TeachingReference { get; }
+
+        MachineObjectReference ReferencePointReference { get; }
 
         IMachineObjectData GetRobotArm();
 

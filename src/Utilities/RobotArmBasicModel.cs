@@ -251,6 +251,22 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         public Quantity MinRetractionHeight { get; private set; }
 
         /// <summary>
+        /// Gets the reference point of the robot arm (its parameter ReferencePoint), or null.
+        /// </summary>
+        public MachineObjectReference ReferencePointReference
+        {
+            get { return robotArm.GetParameter("ReferencePoint").Value as MachineObjectReference; }
+        }
+
+        /// <summary>
+        /// Gets the taught position of the reference point.
+        /// </summary>
+        public Vector TeachingReference
+        {
+            get { return dataService.GetMachineObject(ReferencePointReference, ParameterFragment.All).TeachPoints.First(); }
+        }
+
+        /// <summary>
         /// Gets the robot arm.
         /// </summary>
         /// <returns>Robot Arm Object</returns>

@@ -75,6 +75,14 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
             return Create(Activity.ChangeTool, robotArm.GetRobotArm().GetReference(), tool);
         }
 
+        /// <summary>
+        /// Moves the mounted tool to the reference point, shifted by the tool's compensation.
+        /// </summary>
+        public Task<IActivityResultData> CreateCheckReferencePositionTask(MachineObjectReference referencePoint)
+        {
+            return Create(Activity.CheckReferencePosition, referencePoint);
+        }
+
         private static Task<IActivityResultData> Create(string name, params object[] arguments)
         {
             return ActivityTaskScheduler.CreateActivityTask(new IActivityData[] { new Activity(name, arguments) });

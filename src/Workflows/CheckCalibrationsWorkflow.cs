@@ -152,7 +152,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows
                     Title = nextScreenModel.Title,
                     TitleDescription = string.Format(TerminalResources.TitleDescription_CheckToolCalibration, nextScreenModel.MachineObject.Name),
                     Tool = nextScreenModel.MachineObject,
-                    RobotarmModel = robotArmModel,
+                    RobotArmModel = robotArmModel,
                     NextNavigation = ChangeToolScreenModel.WorkflowNavigation.Next,
                     Workflow = this
                 };
@@ -183,7 +183,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows
                     Title = previousScreenModel.Title,
                     TitleDescription = string.Format(TerminalResources.TitleDescription_CheckToolCalibration, previousScreenModel.MachineObject.Name),
                     Tool = previousScreenModel.MachineObject,
-                    RobotarmModel = robotArmModel,
+                    RobotArmModel = robotArmModel,
                     NextNavigation = ChangeToolScreenModel.WorkflowNavigation.Previous,
                     Workflow = this
                 };

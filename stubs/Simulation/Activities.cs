@@ -28,6 +28,7 @@ namespace Telbezo.Palplus.Simulation
                 { "SpmeCheckFiberExposure", (m, r, args) => MoveToVial(m, Arm(m, r, new object[0]), Argument(args, 0), (int)args[1], ((Quantity)args[2]).ConvertTo("mm").Value) },
                 { "LeaveTeachPosition", (m, r, args) => Retract(m, Arm(m, r, new object[0])) },
                 { "SpmeLeaveObject", (m, r, args) => Retract(m, Arm(m, r, new object[0])) },
+                { "CheckReferencePosition", (m, r, args) => CheckReferencePosition(m, Arm(m, r, new object[0]), m.RequireObject(Argument(args, 0))) },
                 { "ChangeTool", (m, r, args) => ChangeTool(m, Arm(m, r, args), m.RequireObject(Argument(args, 1))) },
             };
 
@@ -113,6 +114,15 @@ namespace Telbezo.Palplus.Simulation
                 new Quantity(origin.X.ConvertTo("mm").Value + item % columns * pitch, "mm"),
                 new Quantity(origin.Y.ConvertTo("mm").Value + item / columns * pitch, "mm"),
                 new Quantity(origin.Z.ConvertTo("mm").Value + depth, "mm")));
+            return machine.StateOf(arm).Head;
+        }
+
+        /// <summary>Head := the reference point's teach point less the mounted tool's CalibrationLeftHead.</summary>
+        private static object CheckReferencePosition(SimMachine machine, SimObject arm, SimObject referencePoint)
+        {
+            machine.RequireHomed(arm);
+            var compensation = RequireTool(machine, arm).GetParameter("CalibrationLeftHead")?.Value as Vector ?? new Vector();
+            machine.StateOf(arm).SetHead(referencePoint.TeachPoints.First() - compensation);
             return machine.StateOf(arm).Head;
         }
 

@@ -1,0 +1,79 @@
+using System.Linq;
+using System.Windows.Forms;
+using Telbezo.Palplus.Base.Mathematics;
+using Telbezo.Palplus.Base.Units;
+using Telbezo.Palplus.LocalTerminal.Application.Screens;
+using Telbezo.Palplus.LocalTerminal.Application.Workflows;
+using Xunit;
+
+namespace LocalTerminal.Tests
+{
+    /// <summary>
+    /// Job 8: check the tool calibration, started by code.
+    /// </summary>
+    public class CheckCalibrationTests
+    {
+        [Fact]
+        public void EachToolIsChangedAndCheckedAtTheReferencePointLessItsCompensation()
+        {
+            using (var terminal = new Terminal("bench.xml"))
+            {
+                Start(terminal);
+                foreach (var expected in new[] { new Vector(Mm(199), Mm(98), Mm(47)), new Vector(Mm(202), Mm(100), Mm(49)) })
+                {
+                    Assert.IsType<ChangeToolScreenModel>(terminal.Controller.CurrentScreen);
+                    terminal.Press(Keys.F1);
+                    terminal.Pump(() => terminal.Controller.CurrentScreen is CheckCalibrationScreenModel);
+                    Assert.Equal(expected.ToString(), terminal.Screen<CheckCalibrationScreenModel>().TeachPoint.ToString());
+
+                    terminal.Press(Keys.F1);
+                    terminal.Pump(() => terminal.Shell.LeftSoftKeyText == "Next");
+                    Assert.True(Head(terminal).EpsilonEquals(expected, 0.0001));
+                    terminal.Press(Keys.F1);
+                }
+
+                Assert.Equal("Tool calibration checked", terminal.Shell.TitleDescriptionText);
+                terminal.Press(Keys.F1);
+                Assert.Null(terminal.Controller.ActiveWorkflow);
+                Assert.True(terminal.Controller.StartMaintenanceMode());
+                Assert.True(terminal.Controller.Locking.LockRoboterResource(Telbezo.Palplus.Base.RobotResources.LeftHead));
+            }
+        }
+
+        [Fact]
+        public void FailedCheckShowsTheReason()
+        {
+            using (var terminal = new Terminal("bench.xml"))
+            {
+                Start(terminal);
+                terminal.Press(Keys.F1);
+                terminal.Pump(() => terminal.Controller.CurrentScreen is CheckCalibrationScreenModel);
+                var data = terminal.Controller.MachineServices.DataService;
+                var drive = data.GetMachineObject(new Telbezo.Palplus.Base.MachineObjectReference(3, "DriveYDescription")).CreateUpdateObject();
+                drive.SetValue("IsHomed", false);
+                data.SaveMachineObject(drive);
+
+                terminal.Press(Keys.F1);
+                terminal.Pump(() => terminal.Shell.MessageText != null);
+                Assert.Contains("not homed", terminal.Shell.MessageText);
+            }
+        }
+
+        private static void Start(Terminal terminal)
+        {
+            var controller = terminal.Controller;
+            var tools = controller.ParkStationModel.GetTools().ToList();
+            Assert.True(controller.StartWorkflow(new CheckCalibrationsWorkflow(controller, controller.RobotResources.LeftRobotArm, controller.ParkStationModel, tools)));
+        }
+
+        private static Vector Head(Terminal terminal)
+        {
+            return terminal.Controller.MachineServices.ExecutionService.GetHeadPosition(terminal.Controller.RobotResources.LeftRobotArm.GetRobotArm().GetReference());
+        }
+
+        private static Quantity Mm(double value)
+        {
+            return new Quantity(value, "mm");
+        }
+    }
+}
