@@ -34,6 +34,12 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Activities
         /// <summary>Moves the mounted tool to the reference point (argument) less its compensation.</summary>
         public const string CheckReferencePosition = "CheckReferencePosition";
 
+        /// <summary>Calibrates and homes the drive (argument).</summary>
+        public const string CalibrateDrive = "CalibrateDrive";
+
+        /// <summary>Moves the head to the first teach point of the object (argument).</summary>
+        public const string MoveToTeachPoint = "MoveToTeachPoint";
+
         public Activity(string name, params object[] arguments)
         {
             Name = name;

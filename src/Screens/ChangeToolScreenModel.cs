@@ -83,13 +83,14 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 OnSucceed = succeeded =>
                 {
                     RobotArmModel.ReloadTool();
-                    Controller.ActivatePreviousScreen();
                     if (NextNavigation == WorkflowNavigation.Next)
                     {
+                        // The next page takes the place of this dialog and the page beneath it.
                         Controller.ActivateNextScreen();
                     }
                     else
                     {
+                        Controller.ActivatePreviousScreen();
                         Controller.ActivatePreviousScreen();
                     }
                 },

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
+using System.Linq;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Mathematics;
 using Telbezo.Palplus.LocalTerminal.Application.Main;
@@ -16,14 +17,14 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
     /// <summary>
     /// A workflow page that checks a teach point of a machine object: Check moves there, then Next goes on.
     /// </summary>
-    public abstract class CheckTeachingScreenModelBase : WorkflowScreenModelBase
+    public class CheckTeachingScreenModelBase : WorkflowScreenModelBase
     {
         public const string TeachingImageChanged = "TeachPicture";
 
         private Vector teachPoint;
         private Image teachingImage;
 
-        protected CheckTeachingScreenModelBase(ApplicationWorkflowBase workflow)
+        public CheckTeachingScreenModelBase(ApplicationWorkflowBase workflow)
             : base(workflow)
         {
             CheckTeachPointUserAction = new GenericUserAction("Check", TerminalResources.MenuItem_Check, CheckPositionAsync, () => true, () => IsMachineIdleOrWaiting() && !IsUtilityActivityRunning);
@@ -84,7 +85,31 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             return executor.Enabled && !executor.IsBusy;
         }
 
-        protected abstract void CheckPositionAsync();
+        public override string TitleDescription
+        {
+            get { return MachineObject.Name; }
+        }
+
+        /// <summary>
+        /// Moves the arm to the machine object's teach point; afterwards Next goes on.
+        /// </summary>
+        protected virtual void CheckPositionAsync()
+        {
+            var task = WorkflowAssistant.CreateMoveToTeachPointTask(MachineObject.GetReference());
+            task.ContinueWith(new Continuation<IActivityResultData>
+            {
+                OnFail = failed => ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, failed.GetLocalizedRuntimeError()),
+                OnSucceed = succeeded => DefaultUserAction = ActivateNextScreenUserAction
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+            task.Start(GetAppropriateExecutor(RobotArmModel));
+            OnActionsChanged(EventArgs.Empty);
+        }
+
+        protected override void HandleScreenActivated(object sender, EventArgs e)
+        {
+            TeachPoint = MachineObject.TeachPoints.FirstOrDefault();
+            DefaultUserAction = CheckTeachPointUserAction;
+        }
 
         protected IEnumerable<IUserAction> CreateUserActions()
         {

@@ -103,7 +103,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             }
         }
 
-        private void Confirm()
+        /// <summary>
+        /// OK: returns to the previous screen and hands the text on.
+        /// </summary>
+        protected virtual void Confirm()
         {
             Controller.ActivatePreviousScreen();
             confirm(Text);

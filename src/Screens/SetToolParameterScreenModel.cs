@@ -75,7 +75,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             else if (parameters.Count > 0)
             {
                 var parameter = parameters[SelectedIndex];
-                tool.SetValue(parameter.Name, Change(parameter.Value, steps));
+                tool.SetValue(parameter.Name, Change(parameter, steps));
             }
 
             OnPropertyChanged(ParametersChanged);
@@ -91,11 +91,16 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             base.ExecuteNextPage();
         }
 
-        private object Change(object value, int steps)
+        /// <summary>
+        /// A number moves by one step of its last-but-one shown decimal, a flag toggles, a reference
+        /// moves through the objects of its description.
+        /// </summary>
+        private object Change(IParameter parameter, int steps)
         {
+            var value = parameter.Value;
             if (value is double)
             {
-                return (double)value + steps;
+                return (double)value + steps * (parameter.Unit == null ? 1 : Math.Pow(10, 1 - parameter.Unit.Decimals));
             }
 
             if (value is int)

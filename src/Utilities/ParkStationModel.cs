@@ -32,6 +32,20 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         }
 
         /// <summary>
+        /// Whether the primary (first) park station is defined: its reference point has been taught.
+        /// </summary>
+        public bool HasPrimaryParkstation
+        {
+            get
+            {
+                return parkStations.Take(1)
+                    .SelectMany(parkStation => parkStation.Children)
+                    .Where(child => child.DescriptionName == "ReferencePointDescription")
+                    .Any(child => dataService.GetMachineObject(child, ParameterFragment.All).TeachPoints.Any());
+            }
+        }
+
+        /// <summary>
         /// The tools held by the park stations.
         /// </summary>
         public IEnumerable<IMachineObjectData> GetTools()

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Units;
 using Telbezo.Palplus.LocalTerminal.Application.Activities;
@@ -81,6 +83,19 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         public Task<IActivityResultData> CreateCheckReferencePositionTask(MachineObjectReference referencePoint)
         {
             return Create(Activity.CheckReferencePosition, referencePoint);
+        }
+
+        /// <summary>
+        /// Calibrates and homes the given drives, one after the other.
+        /// </summary>
+        public Task<IActivityResultData> CreateCalibrateDrivesTask(IEnumerable<MachineObjectReference> drives)
+        {
+            return ActivityTaskScheduler.CreateActivityTask(drives.Select(drive => (IActivityData)new Activity(Activity.CalibrateDrive, drive)).ToList());
+        }
+
+        public Task<IActivityResultData> CreateMoveToTeachPointTask(MachineObjectReference teachObject)
+        {
+            return Create(Activity.MoveToTeachPoint, teachObject);
         }
 
         private static Task<IActivityResultData> Create(string name, params object[] arguments)

@@ -22,13 +22,17 @@ namespace Telbezo.Palplus.PalPlusObjects.MachineObjects
 
         public int ObjectId => data.ObjectId;
 
-        public string Name => data.Name;
+        public string Name
+        {
+            get => data.Name;
+            set => data.Name = value;
+        }
 
         public IMachineObjectDescription MachineObjectDescription => data.MachineObjectDescription;
 
         public IEnumerable<IParameter> Parameters => data.Parameters;
 
-        public IEnumerable<Vector> TeachPoints => data.TeachPoints;
+        public IList<Vector> TeachPoints => data.TeachPoints;
 
         public IEnumerable<MachineObjectReference> Children => data.Children;
 

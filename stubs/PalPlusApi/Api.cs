@@ -42,14 +42,14 @@ namespace Telbezo.Palplus.PalPlusApi
     {
         int ObjectId { get; }
 
-        string Name { get; }
+        string Name { get; set; }
 
         IMachineObjectDescription MachineObjectDescription { get; }
 
         /// <summary>All parameters in file order.</summary>
         IEnumerable<IParameter> Parameters { get; }
 
-        IEnumerable<Vector> TeachPoints { get; }
+        IList<Vector> TeachPoints { get; }
 
         /// <summary>References of the child objects in the tree.</summary>
         IEnumerable<MachineObjectReference> Children { get; }

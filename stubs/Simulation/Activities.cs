@@ -29,6 +29,8 @@ namespace Telbezo.Palplus.Simulation
                 { "LeaveTeachPosition", (m, r, args) => Retract(m, Arm(m, r, new object[0])) },
                 { "SpmeLeaveObject", (m, r, args) => Retract(m, Arm(m, r, new object[0])) },
                 { "CheckReferencePosition", (m, r, args) => CheckReferencePosition(m, Arm(m, r, new object[0]), m.RequireObject(Argument(args, 0))) },
+                { "CalibrateDrive", (m, r, args) => HomeDrive(m, Argument(args, 0)) },
+                { "MoveToTeachPoint", (m, r, args) => MoveToTeachPoint(m, Arm(m, r, new object[0]), m.RequireObject(Argument(args, 0))) },
                 { "ChangeTool", (m, r, args) => ChangeTool(m, Arm(m, r, args), m.RequireObject(Argument(args, 1))) },
             };
 
@@ -123,6 +125,16 @@ namespace Telbezo.Palplus.Simulation
             machine.RequireHomed(arm);
             var compensation = RequireTool(machine, arm).GetParameter("CalibrationLeftHead")?.Value as Vector ?? new Vector();
             machine.StateOf(arm).SetHead(referencePoint.TeachPoints.First() - compensation);
+            return machine.StateOf(arm).Head;
+        }
+
+        /// <summary>Head := the object's first teach point.</summary>
+        private static object MoveToTeachPoint(SimMachine machine, SimObject arm, SimObject target)
+        {
+            machine.RequireHomed(arm);
+            var teachPoint = target.TeachPoints.FirstOrDefault()
+                ?? throw new PalOperationFailedException("'" + target.Name + "' has no teach point.", "ActivityExecution_General");
+            machine.StateOf(arm).SetHead(teachPoint);
             return machine.StateOf(arm).Head;
         }
 

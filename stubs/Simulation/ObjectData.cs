@@ -97,13 +97,13 @@ namespace Telbezo.Palplus.Simulation
 
         public int ObjectId { get; }
 
-        public string Name { get; }
+        public string Name { get; set; }
 
         public IMachineObjectDescription MachineObjectDescription { get; }
 
         public IEnumerable<IParameter> Parameters => parameters.AsReadOnly();
 
-        public IEnumerable<Vector> TeachPoints => teachPoints.AsReadOnly();
+        public IList<Vector> TeachPoints => teachPoints;
 
         public IEnumerable<MachineObjectReference> Children => children.AsReadOnly();
 

@@ -1,0 +1,187 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Telbezo.Palplus.Base;
+using Telbezo.Palplus.Base.Mathematics;
+using Telbezo.Palplus.Base.ParameterFramework;
+using Telbezo.Palplus.Base.Units;
+using Telbezo.Palplus.LocalTerminal.Application.Screens;
+using Telbezo.Palplus.LocalTerminal.Application.Workflows;
+using Telbezo.Palplus.PalPlusApi;
+using Xunit;
+
+namespace LocalTerminal.Tests
+{
+    /// <summary>
+    /// Jobs 14-21: the installation workflows, started by code as the installation screen starts them.
+    /// </summary>
+    public class InstallationWorkflowTests
+    {
+        [Fact]
+        public void CalibrateDrivesCalibratesHomesAndSavesTheFlags()
+        {
+            using (var terminal = new Terminal())
+            {
+                var drive = Update(terminal, "X Drive", data => { data.SetValue("IsCalibrated", false); data.SetValue("IsHomed", false); });
+                var c = terminal.Controller;
+                Start(terminal, new CalibrateDrivesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel));
+                terminal.Press(Keys.F1);
+                Finish(terminal);
+                Assert.Equal(true, Object(terminal, drive).GetParameter("IsCalibrated").Value);
+                Assert.Equal(true, Object(terminal, drive).GetParameter("IsHomed").Value);
+            }
+        }
+
+        [Fact]
+        public void TeachParkstationSavesTheAdjustedPosition()
+        {
+            using (var terminal = new Terminal())
+            {
+                var c = terminal.Controller;
+                Start(terminal, new TeachParkstationWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel));
+                terminal.Pump(() => Head(terminal).EpsilonEquals(Mm(50, 250, 20), 0.00001));
+                terminal.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Up, Keys.F1);
+                Finish(terminal);
+                Assert.True(Named(terminal, "Park Station").TeachPoints.Single().EpsilonEquals(Mm(50.3, 249.9, 20), 0.00001));
+            }
+        }
+
+        [Fact]
+        public void ConfigureSpmeSavesTheToolParameters()
+        {
+            using (var terminal = new Terminal())
+            {
+                var c = terminal.Controller;
+                var spmeTools = c.ParkStationModel.GetTools().Where(tool => tool.MachineObjectDescription.HasCapability("IToolFiber")).ToList();
+                Start(terminal, new ConfigureSpmeWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, spmeTools));
+                terminal.Press(Keys.Enter, Keys.Down, Keys.Enter, Keys.F1);
+                Finish(terminal);
+                Assert.Equal(0.011, (double)Named(terminal, "SPME Fiber 1").GetParameter("NeedlePenetrationDepth").Value, 9);
+            }
+        }
+
+        [Fact]
+        public void ReferenceToolTeachesTheReferencePointAndDefinesThePrimaryParkStation()
+        {
+            using (var terminal = new Terminal())
+            {
+                var c = terminal.Controller;
+                Assert.False(c.ParkStationModel.HasPrimaryParkstation);
+                Start(terminal, new ReferenceToolWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, c.RobotResources.LeftRobotArm.CurrentMountedTool));
+                terminal.Press(Keys.Down, Keys.Down, Keys.F1);
+                Finish(terminal);
+                Assert.True(Named(terminal, "Reference Point").TeachPoints.Single().EpsilonEquals(Mm(0.2, 0, 0), 0.00001));
+                c.ParkStationModel.Reload();
+                Assert.True(c.ParkStationModel.HasPrimaryParkstation);
+            }
+        }
+
+        [Fact]
+        public void CalibrateToolsSavesEachToolsCompensationAgainstTheReference()
+        {
+            using (var terminal = new Terminal("bench.xml"))
+            {
+                var c = terminal.Controller;
+                Start(terminal, new CalibrateToolsWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, c.ParkStationModel.GetTools().ToList()));
+                foreach (var turns in new[] { 2, 0 })
+                {
+                    terminal.Press(Keys.F1);
+                    terminal.Pump(() => terminal.Controller.CurrentScreen is TeachPositionScreenModel && Head(terminal).EpsilonEquals(Mm(200, 100, 50), 0.00001));
+                    terminal.Press(Enumerable.Repeat(Keys.Down, turns).Concat(new[] { Keys.F1 }).ToArray());
+                }
+
+                Finish(terminal);
+                Assert.True(((Vector)Named(terminal, "Tool A").GetParameter("CalibrationLeftHead").Value).EpsilonEquals(Mm(-0.2, 0, 0), 0.00001));
+                Assert.True(((Vector)Named(terminal, "Tool B").GetParameter("CalibrationLeftHead").Value).EpsilonEquals(new Vector(), 0.00001));
+            }
+        }
+
+        [Fact]
+        public void SetupModulesSavesTheModuleNames()
+        {
+            using (var terminal = new Terminal())
+            {
+                var modules = new List<IMachineObjectData> { Named(terminal, "Incubator 1"), Named(terminal, "Valve Drive 1") };
+                Start(terminal, new SetupModulesWorkflow(terminal.Controller, modules));
+                terminal.Press(Keys.F2);
+                Assert.Equal(new[] { "Insert space", "Delete character", "Clear text", "Insert space" }, terminal.Shell.MenuItems);
+                terminal.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.F1, Keys.F1);
+                Finish(terminal);
+                Assert.Equal("Incubator 1_", Object(terminal, modules[0].GetReference()).Name);
+            }
+        }
+
+        [Fact]
+        public void TeachModulesSavesEachModulesTeachPoint()
+        {
+            using (var terminal = new Terminal())
+            {
+                var c = terminal.Controller;
+                Start(terminal, new TeachModulesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, new[] { Named(terminal, "Incubator 1") }));
+                terminal.Pump(() => Head(terminal).EpsilonEquals(Mm(600, 120, 40), 0.00001));
+                terminal.Press(Keys.Enter, Keys.Down, Keys.F1);
+                Finish(terminal);
+                Assert.True(Named(terminal, "Incubator 1").TeachPoints.Single().EpsilonEquals(Mm(600, 120.1, 40), 0.00001));
+            }
+        }
+
+        [Fact]
+        public void CheckModulesMovesToEachModulesTeachPoint()
+        {
+            using (var terminal = new Terminal())
+            {
+                var c = terminal.Controller;
+                Start(terminal, new CheckModulesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, new[] { Named(terminal, "Incubator 1") }));
+                terminal.Press(Keys.F1);
+                terminal.Pump(() => terminal.Shell.LeftSoftKeyText == "Next");
+                Assert.True(Head(terminal).EpsilonEquals(Mm(600, 120, 40), 0.00001));
+                terminal.Press(Keys.F1);
+                Finish(terminal);
+            }
+        }
+
+        private static void Start(Terminal terminal, InstallationWorkflowBase workflow)
+        {
+            Assert.True(terminal.Controller.StartWorkflow(workflow));
+        }
+
+        /// <summary>
+        /// The last page's OK closes the workflow as done.
+        /// </summary>
+        private static void Finish(Terminal terminal)
+        {
+            terminal.Pump(() => terminal.Controller.CurrentScreen.GetType() == typeof(InstructionScreenModelBase));
+            terminal.Press(Keys.F1);
+            Assert.Null(terminal.Controller.ActiveWorkflow);
+            Assert.True(terminal.Controller.LastWorkflowStatus.IsClosed);
+        }
+
+        private static IMachineObjectData Named(Terminal terminal, string name)
+        {
+            return terminal.Controller.MachineServices.DataService.GetMachineObjects(ParameterFragment.All).Single(o => o.Name == name);
+        }
+
+        private static IMachineObjectData Object(Terminal terminal, MachineObjectReference reference)
+        {
+            return terminal.Controller.MachineServices.DataService.GetMachineObject(reference);
+        }
+
+        private static MachineObjectReference Update(Terminal terminal, string name, System.Action<IMachineObjectData> change)
+        {
+            var data = Named(terminal, name).CreateUpdateObject();
+            change(data);
+            terminal.Controller.MachineServices.DataService.SaveMachineObject(data);
+            return data.GetReference();
+        }
+
+        private static Vector Head(Terminal terminal)
+        {
+            return terminal.Controller.MachineServices.ExecutionService.GetHeadPosition(terminal.Controller.RobotResources.LeftRobotArm.GetRobotArm().GetReference());
+        }
+
+        private static Vector Mm(double x, double y, double z)
+        {
+            return new Vector(new Quantity(x, "mm"), new Quantity(y, "mm"), new Quantity(z, "mm"));
+        }
+    }
+}
