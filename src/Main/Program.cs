@@ -9,6 +9,7 @@ using Telbezo.Palplus.Base.ParameterFramework;
 using Telbezo.Palplus.LocalTerminal.Application.Extensions;
 using Telbezo.Palplus.LocalTerminal.Application.Screens;
 using Telbezo.Palplus.LocalTerminal.Application.UserActions;
+using Telbezo.Palplus.LocalTerminal.Properties;
 using Telbezo.Palplus.LocalTerminal.Application.Utilities;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
 using Telbezo.Palplus.LocalTerminal.UIFramework.Extensions;
@@ -48,6 +49,11 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
         public static TerminalController Start(string machineFile)
         {
             var machineServices = new PalMachineServices(machineFile);
+            if (!string.IsNullOrEmpty(Settings.Default.Culture))
+            {
+                SetRegionalSettingsScreenModel.Apply(Settings.Default.Culture);
+            }
+
             WindowsFormsSynchronizationContext.AutoInstall = false;
             var shell = new TerminalShell();
             var controller = new TerminalController(machineServices, shell, CreateRobotArmModels(machineServices.DataService));

@@ -46,9 +46,9 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
         public Guid ClientId { get; private set; }
 
         /// <summary>
-        /// The status the last closed workflow reported.
+        /// The status the last closed task screen or workflow reported.
         /// </summary>
-        public TaskListScreenModel.TaskStatus LastWorkflowStatus { get; private set; }
+        public TaskListScreenModel.TaskStatus LastTaskStatus { get; private set; }
 
         public RobotArmResources RobotResources { get; private set; }
 
@@ -86,12 +86,21 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
         /// </summary>
         public void CloseWorkflow(TaskListScreenModel.TaskStatus status, bool showHomeScreen)
         {
-            LastWorkflowStatus = status;
+            LastTaskStatus = status ?? LastTaskStatus;
             CloseWorkflow();
             if (showHomeScreen)
             {
                 ActivateHomeScreen();
             }
+        }
+
+        /// <summary>
+        /// A task screen reports it is done and returns to the screen that started it.
+        /// </summary>
+        public void CloseTaskScreen()
+        {
+            LastTaskStatus = new TaskListScreenModel.TaskStatus { IsClosed = true };
+            ActivatePreviousScreen();
         }
 
         public bool StartMaintenanceMode()

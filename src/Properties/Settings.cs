@@ -21,5 +21,16 @@ namespace Telbezo.Palplus.LocalTerminal.Properties
             get { return (string)this["Password"]; }
             set { this["Password"] = value; }
         }
+
+        /// <summary>
+        /// The terminal's culture (empty: the system's).
+        /// </summary>
+        [UserScopedSetting]
+        [DefaultSettingValue("")]
+        public string Culture
+        {
+            get { return (string)this["Culture"]; }
+            set { this["Culture"] = value; }
+        }
     }
 }

@@ -12,7 +12,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
     /// </summary>
     public class EnterTextScreenModel : ApplicationScreenModelBase
     {
-        public const string Characters = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz-.";
+        public const string Characters = "0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz-.:";
         public const string TextChanged = "Text";
 
         private readonly string statusText;

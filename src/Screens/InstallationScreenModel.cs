@@ -135,7 +135,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => true,
             () =>
             CanBeEdited &&
-            controllerCopy.MachineResources.HasLeftRobotArm &&
+            controllerCopy.RobotResources.HasLeftRobotArm &&
             hasParkStation &&
             isAcceessLevelAboveUser
             );
@@ -155,7 +155,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => true,
             () =>
                CanBeEdited&&
-               controllerCopy.MachineResources.HasLeftRobotArm &&
+               controllerCopy.RobotResources.HasLeftRobotArm &&
                hasParkStation &&
                isRobotArmCalibrated &&
                isRobotArmHomed &&
@@ -178,7 +178,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => true,
             () =>
                CanBeEdited &&
-               controllerCopy.MachineResources.HasLeftRobotArm &&
+               controllerCopy.RobotResources.HasLeftRobotArm &&
                hasParkStation  &&
                isRobotArmCalibrated && 
                isRobotArmHomed && 
@@ -203,7 +203,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => true,
             () =>
             CanBeEdited &&
-            controllerCopy.MachineResources.HasLeftRobotArm &&
+            controllerCopy.RobotResources.HasLeftRobotArm &&
             hasParkStation && 
             isRobotArmCalibrated && 
             isRobotArmHomed && 
@@ -226,7 +226,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => true,
             () =>
             CanBeEdited &&
-            controllerCopy.MachineResources.HasLeftRobotArm &&
+            controllerCopy.RobotResources.HasLeftRobotArm &&
             hasParkStation && 
             isRobotArmCalibrated && 
             isRobotArmHomed && 
@@ -250,7 +250,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => palModules.Count > 0,
             () =>
             CanBeEdited &&
-            controllerCopy.MachineResources.HasLeftRobotArm &&
+            controllerCopy.RobotResources.HasLeftRobotArm &&
             hasParkStation &&
             isAcceessLevelAboveUser
             );
@@ -270,7 +270,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => true,
             () =>
             CanBeEdited &&
-            controllerCopy.MachineResources.HasLeftRobotArm &&
+            controllerCopy.RobotResources.HasLeftRobotArm &&
             hasParkStation &&
             isRobotArmCalibrated &&
             isRobotArmHomed &&
@@ -293,7 +293,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => true,
             () =>
             CanBeEdited &&
-            controllerCopy.MachineResources.HasLeftRobotArm &&
+            controllerCopy.RobotResources.HasLeftRobotArm &&
             hasParkStation &&
             isRobotArmCalibrated &&
             isRobotArmHomed &&
@@ -329,7 +329,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             return;
          }
 
-         robotArmModel = controllerCopy.RobotArmModel;
+         robotArmModel = controllerCopy.RobotResources.LeftRobotArm;
          parkStationModel = new ParkStationModel(controllerCopy.MachineServices.DataService);
 
          GetIIncubatrAndIValveDriveModules();
@@ -528,7 +528,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
          string notExecutableInfo = string.Empty;
 
          // set text for not executable items
-         if (!controllerCopy.MachineResources.HasLeftRobotArm)
+         if (!controllerCopy.RobotResources.HasLeftRobotArm)
          {
             notExecutableInfo = ModelTranslations.FormatMessage(
                MessagesKeys.MessageNoRobotArmForInstallation, new object[0]);

@@ -90,6 +90,12 @@ namespace Telbezo.Palplus.PalPlusApi
         void SaveMachineObject(IMachineObjectData data);
 
         string MachineName { get; set; }
+
+        /// <summary>The machine's clock.</summary>
+        DateTime MachineTime { get; set; }
+
+        /// <summary>Writes a backup file of the machine data with the comment; returns its path.</summary>
+        string CreateBackup(string comment);
     }
 
     /// <summary>Moves and states of the machine.</summary>

@@ -1,7 +1,10 @@
 // Part of the stand-in for the PAL+ machine and its API (not the maker's code).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using Telbezo.Palplus.Base;
 using Telbezo.Palplus.Base.Mathematics;
 using Telbezo.Palplus.Base.ParameterFramework;
@@ -25,6 +28,28 @@ namespace Telbezo.Palplus.Simulation
             get => machine.Locked(() => machine.Name);
             set => machine.Locked(() => machine.Name = value);
         }
+
+        public DateTime MachineTime
+        {
+            get => machine.Locked(() => DateTime.Now + machine.ClockOffset);
+            set => machine.Locked(() => machine.ClockOffset = value - DateTime.Now);
+        }
+
+        /// <summary>Writes the objects and their parameters, with the comment, to a file in the temporary folder.</summary>
+        public string CreateBackup(string comment) => machine.Locked(() =>
+        {
+            var file = Path.Combine(Path.GetTempPath(), "PalBackups", machine.Name + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture) + ".xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            new XElement("Backup",
+                new XAttribute("Machine", machine.Name),
+                new XAttribute("Comment", comment ?? string.Empty),
+                new XAttribute("Time", (DateTime.Now + machine.ClockOffset).ToString("s", CultureInfo.InvariantCulture)),
+                machine.AllObjects().Select(o => new XElement("Object",
+                    new XAttribute("Id", o.Id), new XAttribute("Name", o.Name), new XAttribute("Description", o.Description.DescriptionName),
+                    o.Parameters.Select(p => new XElement("Parameter", new XAttribute("Name", p.Name), new XAttribute("Value", Convert.ToString(p.Value, CultureInfo.InvariantCulture) ?? string.Empty))),
+                    o.TeachPoints.Select(t => new XElement("TeachPoint", new XAttribute("Value", t.ToString())))))).Save(file);
+            return file;
+        });
 
         public IEnumerable<IMachineObjectData> GetMachineObjects(MachineObjectReference reference, ParameterFragment fragment) => machine.Locked(() =>
             machine.AllObjects()

@@ -45,6 +45,9 @@ namespace Telbezo.Palplus.Simulation
 
         internal bool Maintenance { get; set; }
 
+        /// <summary>The machine's clock less the computer's.</summary>
+        internal TimeSpan ClockOffset { get; set; }
+
         internal HashSet<RobotResources> Locks { get; } = new HashSet<RobotResources>();
 
         internal Dictionary<RobotResources, int> Running { get; } = new Dictionary<RobotResources, int>();

@@ -153,7 +153,7 @@ namespace LocalTerminal.Tests
             terminal.Pump(() => terminal.Controller.CurrentScreen.GetType() == typeof(InstructionScreenModelBase));
             terminal.Press(Keys.F1);
             Assert.Null(terminal.Controller.ActiveWorkflow);
-            Assert.True(terminal.Controller.LastWorkflowStatus.IsClosed);
+            Assert.True(terminal.Controller.LastTaskStatus.IsClosed);
         }
 
         private static IMachineObjectData Named(Terminal terminal, string name)

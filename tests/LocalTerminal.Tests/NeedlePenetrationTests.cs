@@ -38,7 +38,7 @@ namespace LocalTerminal.Tests
                 terminal.Press(Keys.F1);
                 terminal.Pump(() => terminal.Controller.ActiveWorkflow == null);
                 Assert.Equal(0, NeedleZ(terminal), 6);
-                Assert.True(terminal.Controller.LastWorkflowStatus.IsClosed);
+                Assert.True(terminal.Controller.LastTaskStatus.IsClosed);
             }
         }
 

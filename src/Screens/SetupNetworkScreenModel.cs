@@ -1,0 +1,23 @@
+using Telbezo.Palplus.Resources;
+
+namespace Telbezo.Palplus.LocalTerminal.Application.Screens
+{
+    /// <summary>
+    /// The network setup, which the terminal's own system (Windows CE) provides; here it only informs.
+    /// </summary>
+    public class SetupNetworkScreenModel : ApplicationScreenModelBase
+    {
+        public SetupNetworkScreenModel()
+        {
+            Title = TerminalResources.Task_SetupNetwork;
+            InfoText = TerminalResources.InfoText_SetupNetwork;
+        }
+    }
+
+    /// <summary>
+    /// Shows the network setup's text.
+    /// </summary>
+    public class SetupNetworkScreenView : InstructionScreenViewBase
+    {
+    }
+}
