@@ -1,5 +1,7 @@
 using Telbezo.Palplus.LocalTerminal.Application.Main;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
+using Telbezo.Palplus.PalPlusApi.Task;
+using Telbezo.Palplus.Resources;
 
 namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 {
@@ -11,6 +13,15 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         public new TerminalController Controller
         {
             get { return (TerminalController)base.Controller; }
+        }
+
+        /// <summary>
+        /// Shows why an activity task failed: its localized error, else the general activity failure.
+        /// </summary>
+        protected void ShowRuntimeError(Task task)
+        {
+            var message = task.GetLocalizedRuntimeError() ?? ModelTranslations.FormatMessage(MessagesKeys.ActivityExecution_General);
+            ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, message);
         }
     }
 }

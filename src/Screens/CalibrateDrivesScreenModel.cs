@@ -1,10 +1,8 @@
-using System;
 using System.Linq;
 using Telbezo.Palplus.LocalTerminal.Application.Main;
 using Telbezo.Palplus.LocalTerminal.Application.Utilities;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
 using Telbezo.Palplus.PalPlusApi;
-using Telbezo.Palplus.PalPlusApi.Task;
 using Telbezo.Palplus.Resources;
 
 namespace Telbezo.Palplus.LocalTerminal.Application.Screens
@@ -33,19 +31,13 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             var drives = Axes.Select(axis => RobotArmModel.GetAxis(axis)).ToList();
             var task = new WorkflowAssistant(Controller.MachineServices.DataService, RobotArmModel).CreateCalibrateDrivesTask(drives.Select(drive => drive.GetReference()));
-            task.ContinueWith(new Continuation<IActivityResultData>
+            RunActivity(task, () =>
             {
-                OnFail = failed => ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, failed.GetLocalizedRuntimeError()),
-                OnSucceed = succeeded =>
-                {
-                    var armModel = (RobotArmBasicModel)RobotArmModel;
-                    drives.ForEach(drive => armModel.SetCalibrationFlag(drive, true));
-                    RobotArmModel.RetrieveCalibrationAndHomingFlags();
-                    ExecuteNextPage();
-                }
-            }, TaskScheduler.FromCurrentSynchronizationContext());
-            task.Start(GetAppropriateExecutor(RobotArmModel));
-            OnActionsChanged(EventArgs.Empty);
+                var armModel = (RobotArmBasicModel)RobotArmModel;
+                drives.ForEach(drive => armModel.SetCalibrationFlag(drive, true));
+                RobotArmModel.RetrieveCalibrationAndHomingFlags();
+                ExecuteNextPage();
+            }, null);
         }
     }
 }

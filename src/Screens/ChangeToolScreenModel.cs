@@ -72,14 +72,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             var task = new WorkflowAssistant(Controller.MachineServices.DataService, RobotArmModel).CreateChangeToolTask(Tool.GetReference());
             task.ContinueWith(new Continuation<IActivityResultData>
             {
-                OnFail = failed =>
-                {
-                    var message = failed.GetLocalizedRuntimeError();
-                    if (message != null)
-                    {
-                        ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, message);
-                    }
-                },
+                OnFail = ShowRuntimeError,
                 OnSucceed = succeeded =>
                 {
                     RobotArmModel.ReloadTool();

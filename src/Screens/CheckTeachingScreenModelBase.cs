@@ -81,8 +81,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// </summary>
         protected bool AcquireResource(RobotResources resource)
         {
-            var executor = Controller.GetExecutor(resource);
-            return executor.Enabled && !executor.IsBusy;
+            return IsFree(Controller.GetExecutor(resource));
         }
 
         public override string TitleDescription
@@ -95,14 +94,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// </summary>
         protected virtual void CheckPositionAsync()
         {
-            var task = WorkflowAssistant.CreateMoveToTeachPointTask(MachineObject.GetReference());
-            task.ContinueWith(new Continuation<IActivityResultData>
-            {
-                OnFail = failed => ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, failed.GetLocalizedRuntimeError()),
-                OnSucceed = succeeded => DefaultUserAction = ActivateNextScreenUserAction
-            }, TaskScheduler.FromCurrentSynchronizationContext());
-            task.Start(GetAppropriateExecutor(RobotArmModel));
-            OnActionsChanged(EventArgs.Empty);
+            RunActivity(WorkflowAssistant.CreateMoveToTeachPointTask(MachineObject.GetReference()), () => DefaultUserAction = ActivateNextScreenUserAction, null);
         }
 
         protected override void HandleScreenActivated(object sender, EventArgs e)

@@ -77,7 +77,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             OnPropertyChanged(ParametersChanged);
         }
 
-        private static string FormatValue(IParameter parameter)
+        private string FormatValue(IParameter parameter)
         {
             if (parameter.Value is double && parameter.Unit != null)
             {
@@ -85,7 +85,9 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             }
 
             var reference = parameter.Value as Telbezo.Palplus.Base.MachineObjectReference;
-            return reference != null ? reference.DescriptionName + " #" + reference.ObjectId : Convert.ToString(parameter.Value, CultureInfo.CurrentCulture);
+            return reference != null
+                ? Controller.MachineServices.DataService.GetMachineObject(reference, ParameterFragment.Basic).Name
+                : Convert.ToString(parameter.Value, CultureInfo.CurrentCulture);
         }
     }
 }

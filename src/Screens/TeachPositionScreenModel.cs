@@ -5,7 +5,6 @@ using Telbezo.Palplus.LocalTerminal.Application.Main;
 using Telbezo.Palplus.LocalTerminal.Application.Utilities;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
 using Telbezo.Palplus.PalPlusApi;
-using Telbezo.Palplus.PalPlusApi.Task;
 using Telbezo.Palplus.Resources;
 
 namespace Telbezo.Palplus.LocalTerminal.Application.Screens
@@ -84,12 +83,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             }
 
             var task = new WorkflowAssistant(Controller.MachineServices.DataService, RobotArmModel).CreateMoveToTeachPointTask(teachObject.GetReference());
-            task.ContinueWith(new Continuation<IActivityResultData>
-            {
-                OnFail = failed => ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, failed.GetLocalizedRuntimeError()),
-                OnTerminate = terminated => OnPropertyChanged(PositionChanged)
-            }, TaskScheduler.FromCurrentSynchronizationContext());
-            task.Start(GetAppropriateExecutor(RobotArmModel));
+            RunActivity(task, null, () => OnPropertyChanged(PositionChanged));
         }
     }
 }

@@ -93,7 +93,11 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// </summary>
         public bool AcquireResource(IRobotArmModel robotArm)
         {
-            var executor = GetAppropriateExecutor(robotArm);
+            return IsFree(GetAppropriateExecutor(robotArm));
+        }
+
+        protected static bool IsFree(ActivityTaskScheduler executor)
+        {
             return executor.Enabled && !executor.IsBusy;
         }
 
@@ -135,24 +139,27 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             RunMoveToHomeAsync(Controller.ActivateHomeScreen);
         }
 
+        /// <summary>
+        /// Runs an activity task on the arm's executor; a failure shows its error, then the given steps
+        /// follow on this thread (on success, and always at the end).
+        /// </summary>
+        protected void RunActivity(Task<IActivityResultData> task, Action onSucceed, Action onTerminate)
+        {
+            task.ContinueWith(new Continuation<IActivityResultData>
+            {
+                OnFail = ShowRuntimeError,
+                OnSucceed = succeeded => (onSucceed ?? delegate { })(),
+                OnTerminate = terminated => (onTerminate ?? delegate { })()
+            }, TaskScheduler.FromCurrentSynchronizationContext());
+            task.Start(GetAppropriateExecutor(robotArmModel));
+            OnActionsChanged(EventArgs.Empty);
+        }
+
         private void RunMoveToHomeAsync(Action then)
         {
             try
             {
-                var task = new WorkflowAssistant(Controller.MachineServices.DataService, robotArmModel).CreateMoveToHomeTask();
-                task.ContinueWith(new Continuation<IActivityResultData>
-                {
-                    OnFail = failed =>
-                    {
-                        var message = failed.GetLocalizedRuntimeError();
-                        if (message != null)
-                        {
-                            ScreenHelper.ShowErrorDialog(Controller.TerminalShell, Controller.DefaultDialogTitle, message);
-                        }
-                    },
-                    OnTerminate = terminated => then()
-                }, TaskScheduler.FromCurrentSynchronizationContext());
-                task.Start(GetAppropriateExecutor(robotArmModel));
+                RunActivity(new WorkflowAssistant(Controller.MachineServices.DataService, robotArmModel).CreateMoveToHomeTask(), null, then);
             }
             catch (PalException e)
             {
