@@ -19,7 +19,7 @@ namespace LocalTerminal.Tests
             using (var terminal = new Terminal("bench.xml"))
             {
                 Start(terminal);
-                foreach (var expected in new[] { new Vector(Mm(199), Mm(98), Mm(47)), new Vector(Mm(202), Mm(100), Mm(49)) })
+                foreach (var expected in new[] { Terminal.Mm(199, 98, 47), Terminal.Mm(202, 100, 49) })
                 {
                     Assert.IsType<ChangeToolScreenModel>(terminal.Controller.CurrentScreen);
                     terminal.Press(Keys.F1);
@@ -28,7 +28,7 @@ namespace LocalTerminal.Tests
 
                     terminal.Press(Keys.F1);
                     terminal.Pump(() => terminal.Shell.LeftSoftKeyText == "Next");
-                    Assert.True(Head(terminal).EpsilonEquals(expected, 0.0001));
+                    Assert.True(terminal.Head().EpsilonEquals(expected, 0.0001));
                     terminal.Press(Keys.F1);
                 }
 
@@ -48,10 +48,7 @@ namespace LocalTerminal.Tests
                 Start(terminal);
                 terminal.Press(Keys.F1);
                 terminal.Pump(() => terminal.Controller.CurrentScreen is CheckCalibrationScreenModel);
-                var data = terminal.Controller.MachineServices.DataService;
-                var drive = data.GetMachineObject(new Telbezo.Palplus.Base.MachineObjectReference(3, "DriveYDescription")).CreateUpdateObject();
-                drive.SetValue("IsHomed", false);
-                data.SaveMachineObject(drive);
+                terminal.Update("Y", drive => drive.SetValue("IsHomed", false));
 
                 terminal.Press(Keys.F1);
                 terminal.Pump(() => terminal.Shell.MessageText != null);
@@ -64,16 +61,6 @@ namespace LocalTerminal.Tests
             var controller = terminal.Controller;
             var tools = controller.ParkStationModel.GetTools().ToList();
             Assert.True(controller.StartWorkflow(new CheckCalibrationsWorkflow(controller, controller.RobotResources.LeftRobotArm, controller.ParkStationModel, tools)));
-        }
-
-        private static Vector Head(Terminal terminal)
-        {
-            return terminal.Controller.MachineServices.ExecutionService.GetHeadPosition(terminal.Controller.RobotResources.LeftRobotArm.GetRobotArm().GetReference());
-        }
-
-        private static Quantity Mm(double value)
-        {
-            return new Quantity(value, "mm");
         }
     }
 }

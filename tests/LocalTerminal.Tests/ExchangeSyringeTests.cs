@@ -19,7 +19,7 @@ namespace LocalTerminal.Tests
         {
             using (var terminal = new Terminal())
             {
-                var plunger = SetFlag(terminal, "Plunger Drive", "IsHomed", false);
+                var plunger = terminal.Update("Plunger Drive", data => data.SetValue("IsHomed", false));
                 OpenModule(terminal, "Left Arm");
                 terminal.Press(Keys.F2);
                 Assert.DoesNotContain("Exchange syringe", terminal.Shell.MenuItems);
@@ -34,11 +34,11 @@ namespace LocalTerminal.Tests
                 terminal.Press(Keys.F1);
                 terminal.Pump(() => terminal.Shell.LeftSoftKeyText == "Next");
                 Assert.Equal("Exchange the syringe now. Press Next when done.", terminal.Shell.InfoText);
-                Assert.True(Head(terminal).EpsilonEquals(new Vector(Mm(420), Mm(35), Mm(80)), 0.0001));
+                Assert.True(terminal.Head().EpsilonEquals(Terminal.Mm(420, 35, 80), 0.0001));
 
                 terminal.Press(Keys.F1);
                 terminal.Pump(() => terminal.Controller.CurrentScreen is SetToolParameterScreenModel);
-                Assert.True(Head(terminal).EpsilonEquals(new Vector(), 0.0001));
+                Assert.True(terminal.Head().EpsilonEquals(new Vector(), 0.0001));
                 Assert.Equal(true, Data(terminal).GetMachineObject(plunger).GetParameter("IsHomed").Value);
                 Assert.Equal("Syringe 10uL", terminal.Shell.TitleDescriptionText);
 
@@ -54,7 +54,7 @@ namespace LocalTerminal.Tests
         {
             using (var terminal = new Terminal())
             {
-                SetFlag(terminal, "Y Drive", "IsHomed", false);
+                terminal.Update("Y Drive", data => data.SetValue("IsHomed", false));
                 terminal.Controller.UserRole = AccessLevels.Service;
                 OpenModule(terminal, "Left Arm");
                 terminal.Menu("Exchange syringe");
@@ -85,24 +85,6 @@ namespace LocalTerminal.Tests
         private static IMachineDataService Data(Terminal terminal)
         {
             return terminal.Controller.MachineServices.DataService;
-        }
-
-        private static Vector Head(Terminal terminal)
-        {
-            return terminal.Controller.MachineServices.ExecutionService.GetHeadPosition(terminal.Controller.RobotResources.LeftRobotArm.GetRobotArm().GetReference());
-        }
-
-        private static Quantity Mm(double value)
-        {
-            return new Quantity(value, "mm");
-        }
-
-        private static MachineObjectReference SetFlag(Terminal terminal, string objectName, string flag, bool value)
-        {
-            var data = Data(terminal).GetMachineObjects(Telbezo.Palplus.Base.ParameterFramework.ParameterFragment.All).Single(o => o.Name == objectName).CreateUpdateObject();
-            data.SetValue(flag, value);
-            Data(terminal).SaveMachineObject(data);
-            return data.GetReference();
         }
 
         private static void OpenModule(Terminal terminal, string name)

@@ -26,10 +26,7 @@ namespace LocalTerminal.Tests
             {
                 if (notCalibrated)
                 {
-                    var data = terminal.Controller.MachineServices.DataService;
-                    var drive = data.GetMachineObjects(ParameterFragment.All).First(o => o.Name == "X Drive").CreateUpdateObject();
-                    drive.SetValue("IsCalibrated", false);
-                    data.SaveMachineObject(drive);
+                    terminal.Update("X Drive", drive => drive.SetValue("IsCalibrated", false));
                 }
 
                 var tasks = Show(terminal, role).TaskList.ToList();

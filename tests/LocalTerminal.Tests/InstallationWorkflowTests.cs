@@ -22,7 +22,7 @@ namespace LocalTerminal.Tests
         {
             using (var terminal = new Terminal())
             {
-                var drive = Update(terminal, "X Drive", data => { data.SetValue("IsCalibrated", false); data.SetValue("IsHomed", false); });
+                var drive = terminal.Update("X Drive", data => { data.SetValue("IsCalibrated", false); data.SetValue("IsHomed", false); });
                 var c = terminal.Controller;
                 Start(terminal, new CalibrateDrivesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel));
                 terminal.Press(Keys.F1);
@@ -39,10 +39,10 @@ namespace LocalTerminal.Tests
             {
                 var c = terminal.Controller;
                 Start(terminal, new TeachParkstationWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel));
-                terminal.Pump(() => Head(terminal).EpsilonEquals(Mm(50, 250, 20), 0.00001));
+                terminal.Pump(() => terminal.Head().EpsilonEquals(Terminal.Mm(50, 250, 20), 0.00001));
                 terminal.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.Up, Keys.F1);
                 Finish(terminal);
-                Assert.True(Named(terminal, "Park Station").TeachPoints.Single().EpsilonEquals(Mm(50.3, 249.9, 20), 0.00001));
+                Assert.True(terminal.Named("Park Station").TeachPoints.Single().EpsilonEquals(Terminal.Mm(50.3, 249.9, 20), 0.00001));
             }
         }
 
@@ -56,7 +56,7 @@ namespace LocalTerminal.Tests
                 Start(terminal, new ConfigureSpmeWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, spmeTools));
                 terminal.Press(Keys.Enter, Keys.Down, Keys.Enter, Keys.F1);
                 Finish(terminal);
-                Assert.Equal(0.011, (double)Named(terminal, "SPME Fiber 1").GetParameter("NeedlePenetrationDepth").Value, 9);
+                Assert.Equal(0.011, (double)terminal.Named("SPME Fiber 1").GetParameter("NeedlePenetrationDepth").Value, 9);
             }
         }
 
@@ -70,7 +70,7 @@ namespace LocalTerminal.Tests
                 Start(terminal, new ReferenceToolWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, c.RobotResources.LeftRobotArm.CurrentMountedTool));
                 terminal.Press(Keys.Down, Keys.Down, Keys.F1);
                 Finish(terminal);
-                Assert.True(Named(terminal, "Reference Point").TeachPoints.Single().EpsilonEquals(Mm(0.2, 0, 0), 0.00001));
+                Assert.True(terminal.Named("Reference Point").TeachPoints.Single().EpsilonEquals(Terminal.Mm(0.2, 0, 0), 0.00001));
                 c.ParkStationModel.Reload();
                 Assert.True(c.ParkStationModel.HasPrimaryParkstation);
             }
@@ -86,13 +86,13 @@ namespace LocalTerminal.Tests
                 foreach (var turns in new[] { 2, 0 })
                 {
                     terminal.Press(Keys.F1);
-                    terminal.Pump(() => terminal.Controller.CurrentScreen is TeachPositionScreenModel && Head(terminal).EpsilonEquals(Mm(200, 100, 50), 0.00001));
+                    terminal.Pump(() => terminal.Controller.CurrentScreen is TeachPositionScreenModel && terminal.Head().EpsilonEquals(Terminal.Mm(200, 100, 50), 0.00001));
                     terminal.Press(Enumerable.Repeat(Keys.Down, turns).Concat(new[] { Keys.F1 }).ToArray());
                 }
 
                 Finish(terminal);
-                Assert.True(((Vector)Named(terminal, "Tool A").GetParameter("CalibrationLeftHead").Value).EpsilonEquals(Mm(-0.2, 0, 0), 0.00001));
-                Assert.True(((Vector)Named(terminal, "Tool B").GetParameter("CalibrationLeftHead").Value).EpsilonEquals(new Vector(), 0.00001));
+                Assert.True(((Vector)terminal.Named("Tool A").GetParameter("CalibrationLeftHead").Value).EpsilonEquals(Terminal.Mm(-0.2, 0, 0), 0.00001));
+                Assert.True(((Vector)terminal.Named("Tool B").GetParameter("CalibrationLeftHead").Value).EpsilonEquals(new Vector(), 0.00001));
             }
         }
 
@@ -101,7 +101,7 @@ namespace LocalTerminal.Tests
         {
             using (var terminal = new Terminal())
             {
-                var modules = new List<IMachineObjectData> { Named(terminal, "Incubator 1"), Named(terminal, "Valve Drive 1") };
+                var modules = new List<IMachineObjectData> { terminal.Named("Incubator 1"), terminal.Named("Valve Drive 1") };
                 Start(terminal, new SetupModulesWorkflow(terminal.Controller, modules));
                 terminal.Press(Keys.F2);
                 Assert.Equal(new[] { "Insert space", "Delete character", "Clear text", "Insert space" }, terminal.Shell.MenuItems);
@@ -117,11 +117,11 @@ namespace LocalTerminal.Tests
             using (var terminal = new Terminal())
             {
                 var c = terminal.Controller;
-                Start(terminal, new TeachModulesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, new[] { Named(terminal, "Incubator 1") }));
-                terminal.Pump(() => Head(terminal).EpsilonEquals(Mm(600, 120, 40), 0.00001));
+                Start(terminal, new TeachModulesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, new[] { terminal.Named("Incubator 1") }));
+                terminal.Pump(() => terminal.Head().EpsilonEquals(Terminal.Mm(600, 120, 40), 0.00001));
                 terminal.Press(Keys.Enter, Keys.Down, Keys.F1);
                 Finish(terminal);
-                Assert.True(Named(terminal, "Incubator 1").TeachPoints.Single().EpsilonEquals(Mm(600, 120.1, 40), 0.00001));
+                Assert.True(terminal.Named("Incubator 1").TeachPoints.Single().EpsilonEquals(Terminal.Mm(600, 120.1, 40), 0.00001));
             }
         }
 
@@ -131,10 +131,10 @@ namespace LocalTerminal.Tests
             using (var terminal = new Terminal())
             {
                 var c = terminal.Controller;
-                Start(terminal, new CheckModulesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, new[] { Named(terminal, "Incubator 1") }));
+                Start(terminal, new CheckModulesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, new[] { terminal.Named("Incubator 1") }));
                 terminal.Press(Keys.F1);
                 terminal.Pump(() => terminal.Shell.LeftSoftKeyText == "Next");
-                Assert.True(Head(terminal).EpsilonEquals(Mm(600, 120, 40), 0.00001));
+                Assert.True(terminal.Head().EpsilonEquals(Terminal.Mm(600, 120, 40), 0.00001));
                 terminal.Press(Keys.F1);
                 Finish(terminal);
             }
@@ -156,32 +156,9 @@ namespace LocalTerminal.Tests
             Assert.True(terminal.Controller.LastTaskStatus.IsClosed);
         }
 
-        private static IMachineObjectData Named(Terminal terminal, string name)
-        {
-            return terminal.Controller.MachineServices.DataService.GetMachineObjects(ParameterFragment.All).Single(o => o.Name == name);
-        }
-
         private static IMachineObjectData Object(Terminal terminal, MachineObjectReference reference)
         {
             return terminal.Controller.MachineServices.DataService.GetMachineObject(reference);
-        }
-
-        private static MachineObjectReference Update(Terminal terminal, string name, System.Action<IMachineObjectData> change)
-        {
-            var data = Named(terminal, name).CreateUpdateObject();
-            change(data);
-            terminal.Controller.MachineServices.DataService.SaveMachineObject(data);
-            return data.GetReference();
-        }
-
-        private static Vector Head(Terminal terminal)
-        {
-            return terminal.Controller.MachineServices.ExecutionService.GetHeadPosition(terminal.Controller.RobotResources.LeftRobotArm.GetRobotArm().GetReference());
-        }
-
-        private static Vector Mm(double x, double y, double z)
-        {
-            return new Vector(new Quantity(x, "mm"), new Quantity(y, "mm"), new Quantity(z, "mm"));
         }
     }
 }

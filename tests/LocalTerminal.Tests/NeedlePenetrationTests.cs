@@ -58,10 +58,7 @@ namespace LocalTerminal.Tests
         {
             using (var terminal = new Terminal("bench.xml"))
             {
-                var data = terminal.Controller.MachineServices.DataService;
-                var rack = data.GetMachineObject(new MachineObjectReference(30, "RackDescription")).CreateUpdateObject();
-                rack.SetValue("RackItemType", new MachineObjectReference(20, "SyringeTypeDescription"));
-                data.SaveMachineObject(rack);
+                terminal.Update("Rack", rack => rack.SetValue("RackItemType", terminal.Named("Syringe Type").GetReference()));
 
                 Assert.True(Start(terminal));
                 var dialog = terminal.Screen<ChangeToolScreenModel>();

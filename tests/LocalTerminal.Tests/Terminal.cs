@@ -2,9 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Telbezo.Palplus.Base;
+using Telbezo.Palplus.Base.Mathematics;
+using Telbezo.Palplus.Base.ParameterFramework;
+using Telbezo.Palplus.Base.Units;
 using Telbezo.Palplus.LocalTerminal.Application.Main;
 using Telbezo.Palplus.LocalTerminal.Application.Screens;
 using Telbezo.Palplus.LocalTerminal.UIFramework;
+using Telbezo.Palplus.PalPlusApi;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,6 +31,38 @@ namespace LocalTerminal.Tests
         public TerminalShell Shell
         {
             get { return Controller.TerminalShell; }
+        }
+
+        /// <summary>
+        /// The simulated machine's object of that name.
+        /// </summary>
+        public IMachineObjectData Named(string name)
+        {
+            return Controller.MachineServices.DataService.GetMachineObjects(ParameterFragment.All).Single(o => o.Name == name);
+        }
+
+        /// <summary>
+        /// Changes the named object on the simulated machine (test setup); returns its reference.
+        /// </summary>
+        public MachineObjectReference Update(string name, Action<IMachineObjectData> change)
+        {
+            var data = Named(name).CreateUpdateObject();
+            change(data);
+            Controller.MachineServices.DataService.SaveMachineObject(data);
+            return data.GetReference();
+        }
+
+        /// <summary>
+        /// The head position of the left arm on the simulated machine.
+        /// </summary>
+        public Vector Head()
+        {
+            return Controller.MachineServices.ExecutionService.GetHeadPosition(Controller.RobotResources.LeftRobotArm.GetRobotArm().GetReference());
+        }
+
+        public static Vector Mm(double x, double y, double z)
+        {
+            return new Vector(new Quantity(x, "mm"), new Quantity(y, "mm"), new Quantity(z, "mm"));
         }
 
         public static string MachinePath(string machineFile)
