@@ -76,8 +76,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
             var robotArms = new Dictionary<RobotResources, IRobotArmModel>();
             foreach (var robotArm in dataService.GetMachineObjects(MachineObjectReference.FromDescription(RobotArmBasic.TypeName), ParameterFragment.DeviceInformation))
             {
-                var side = robotArm.GetParameter("Side");
-                var resource = side != null && "Right".Equals(side.Value) ? RobotResources.RightHead : RobotResources.LeftHead;
+                var resource = RobotArmBasicModel.GetRobotResource(robotArm);
                 var description = robotArm.MachineObjectDescription;
                 if (description.IsDerivedFrom("RobotArmLsiDescription"))
                 {

@@ -32,6 +32,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
             }
 
             RobotResources = new RobotArmResources(this.robotArms);
+            RobotArmModel = RobotResources.LeftRobotArm ?? new RobotArmBasicModel(machineServices.DataService, Base.RobotResources.LeftHead);
             ParkStationModel = new ParkStationModel(machineServices.DataService);
             ImageLocator = new ImageLocator();
             UserRole = AccessLevels.User;
@@ -51,6 +52,11 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
         public TaskListScreenModel.TaskStatus LastTaskStatus { get; private set; }
 
         public RobotArmResources RobotResources { get; private set; }
+
+        /// <summary>
+        /// The left arm's model; on a machine without a left arm, a model that is not valid.
+        /// </summary>
+        public IRobotArmModel RobotArmModel { get; private set; }
 
         public IEnumerable<IRobotArmModel> RobotArmModels
         {

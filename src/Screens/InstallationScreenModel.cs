@@ -329,7 +329,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             return;
          }
 
-         robotArmModel = controllerCopy.RobotResources.LeftRobotArm;
+         robotArmModel = controllerCopy.RobotArmModel;
          parkStationModel = new ParkStationModel(controllerCopy.MachineServices.DataService);
 
          GetIIncubatrAndIValveDriveModules();

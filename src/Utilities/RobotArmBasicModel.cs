@@ -72,14 +72,14 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
 
             try
             {
-                // Only the first robot arm object found is used. If none exists the reference
-                // stays null and the model never becomes valid.
+                // The first robot arm object on this model's head is used. If none exists the
+                // reference stays null and the model never becomes valid.
                 var resources = dataService.GetMachineObjects(
                     MachineObjectReference.FromDescription(RobotArmBasic.TypeName), ParameterFragment.DeviceInformation);
 
-                if (resources != null && resources.Count() > 0)
+                if (resources != null && resources.Any(resource => GetRobotResource(resource) == robotResource))
                 {
-                    robotArmReferenceReference = resources.ElementAt(0).GetReference();
+                    robotArmReferenceReference = resources.First(resource => GetRobotResource(resource) == robotResource).GetReference();
                 }
 
                 // Fill the limit lists before anything else, so the limit getters have three
@@ -98,6 +98,15 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         }
 
         #endregion
+
+        /// <summary>
+        /// The head that carries a robot arm object: the one its <c>Side</c> parameter names, else the left head.
+        /// </summary>
+        public static RobotResources GetRobotResource(IMachineObjectData robotArm)
+        {
+            var side = robotArm.GetParameter("Side");
+            return side != null && "Right".Equals(side.Value) ? RobotResources.RightHead : RobotResources.LeftHead;
+        }
 
         #region Public properties
 

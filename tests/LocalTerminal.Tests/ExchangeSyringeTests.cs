@@ -64,21 +64,22 @@ namespace LocalTerminal.Tests
         }
 
         [Fact]
-        public void UnresolvedArmIsChosenInTheSelectorBeforeTheWorkflowStarts()
+        public void RightArmModuleExchangesTheRightArmsSyringe()
         {
             using (var terminal = new Terminal("two-arms.xml"))
             {
                 terminal.Controller.UserRole = AccessLevels.SuperUser;
                 OpenModule(terminal, "Right Arm");
                 terminal.Menu("Exchange syringe");
-                var selector = terminal.Screen<RobotResourcesSelectorViewModel>();
-                Assert.Equal(2, selector.SelectorItems.Count());
+                var rightArm = terminal.Controller.RobotResources.RightRobotArm;
+                Assert.Same(rightArm, terminal.Screen<ChangeToolManuallyScreenModel>().RobotArmModel);
+                Assert.EndsWith("(Right Arm)", terminal.Shell.TitleDescriptionText);
 
-                terminal.Press(Keys.Enter);
-                var page = terminal.Screen<ChangeToolManuallyScreenModel>();
-                Assert.Same(terminal.Controller.RobotResources.LeftRobotArm, page.RobotArmModel);
-                Assert.Equal("Step 1 of 2", terminal.Shell.TitleText);
-                Assert.EndsWith("(Left Arm)", terminal.Shell.TitleDescriptionText);
+                terminal.Press(Keys.F1);
+                terminal.Pump(() => terminal.Shell.LeftSoftKeyText == "Next");
+                var execution = terminal.Controller.MachineServices.ExecutionService;
+                Assert.True(execution.GetHeadPosition(rightArm.GetRobotArm().GetReference()).EpsilonEquals(Terminal.Mm(420, 35, 80), 0.0001));
+                Assert.True(terminal.Head().EpsilonEquals(new Vector(), 0.0001));
             }
         }
 

@@ -20,6 +20,7 @@ namespace LocalTerminal.Tests
         [InlineData("machine.xml", AccessLevels.User, false, "FFFFFFFFFFFTF", "The reference point is not defined.")]
         [InlineData("machine.xml", AccessLevels.Admin, true, "TTTFTFFFFTFFT", "The drives are not calibrated.")]
         [InlineData("two-arms.xml", AccessLevels.Service, false, "TTTFFFFFFFFFT", "A park station is needed for this task.")]
+        [InlineData("no-arm.xml", AccessLevels.Service, false, "TTTFFFFFFFFFT", "A robot arm is needed for this task.")]
         public void TasksAreExecutableByRoleAndMachineState(string machine, AccessLevels role, bool notCalibrated, string executable, string reason)
         {
             using (var terminal = new Terminal(machine))
