@@ -34,7 +34,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             RunActivity(task, () =>
             {
                 var armModel = (RobotArmBasicModel)RobotArmModel;
-                drives.ForEach(drive => armModel.SetCalibrationFlag(drive, true));
+                drives.ForEach(drive => armModel.SetCalibrationFlag(Controller.MachineServices.DataService.GetMachineObject(drive.GetReference()), true));
                 RobotArmModel.RetrieveCalibrationAndHomingFlags();
                 ExecuteNextPage();
             }, null);

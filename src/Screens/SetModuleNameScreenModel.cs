@@ -39,7 +39,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
         protected override void Confirm()
         {
-            var update = module.CreateUpdateObject();
+            var update = Controller.MachineServices.DataService.GetMachineObject(module.GetReference()).CreateUpdateObject();
             update.Name = Text;
             Controller.MachineServices.DataService.SaveMachineObject(update);
             Controller.ActivateNextScreen();

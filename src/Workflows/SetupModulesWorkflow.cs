@@ -29,7 +29,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows
         {
             foreach (var module in modules)
             {
-                AddPage(new EnterTextScreenView(), new SetModuleNameScreenModel(module, StatusText));
+                AddPage(new EnterTextScreenView(), new SetModuleNameScreenModel(Controller.MachineServices.DataService.GetMachineObject(module.GetReference()), StatusText));
             }
         }
     }

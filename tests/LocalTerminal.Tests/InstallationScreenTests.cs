@@ -11,7 +11,7 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Jobs 9-13 and 22: the installation screen, shown by code, and its settings tasks.
+    /// Jobs 9-14 and 22: the installation screen, shown by code, and its settings tasks.
     /// </summary>
     public class InstallationScreenTests
     {
@@ -134,17 +134,21 @@ namespace LocalTerminal.Tests
         }
 
         [Fact]
-        public void RobotTaskStartedFromTheScreenEndsMarkedClosed()
+        public void CalibrateDrivesFromTheScreenCalibratesAndHomesTheDrivesAndEndsMarkedClosed()
         {
             using (var terminal = new Terminal())
             {
+                var drives = new[] { "X Drive", "Y Drive", "Z Drive" }.Select(name => terminal.Update(name, drive => { drive.SetValue("IsCalibrated", false); drive.SetValue("IsHomed", false); })).ToList();
                 var screen = Show(terminal, AccessLevels.Service);
+                Assert.False(screen.TaskList.ElementAt(5).IsExecutable);
                 OpenTask(terminal, screen, 4);
                 terminal.Press(Keys.F1);
                 terminal.Pump(() => terminal.Controller.CurrentScreen.GetType() == typeof(InstructionScreenModelBase));
                 terminal.Press(Keys.F1);
                 Assert.Same(screen, terminal.Controller.CurrentScreen);
                 Assert.True(screen.TaskList.ElementAt(4).IsClosed);
+                Assert.All(drives, drive => Assert.Equal(new object[] { true, true }, new[] { "IsCalibrated", "IsHomed" }.Select(flag => terminal.Controller.MachineServices.DataService.GetMachineObject(drive).GetParameter(flag).Value)));
+                Assert.True(screen.TaskList.ElementAt(5).IsExecutable);
             }
         }
 

@@ -13,25 +13,10 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Jobs 14-21: the installation workflows, started by code as the installation screen starts them.
+    /// Jobs 15-21: the installation workflows, started by code as the installation screen starts them.
     /// </summary>
     public class InstallationWorkflowTests
     {
-        [Fact]
-        public void CalibrateDrivesCalibratesHomesAndSavesTheFlags()
-        {
-            using (var terminal = new Terminal())
-            {
-                var drive = terminal.Update("X Drive", data => { data.SetValue("IsCalibrated", false); data.SetValue("IsHomed", false); });
-                var c = terminal.Controller;
-                Start(terminal, new CalibrateDrivesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel));
-                terminal.Press(Keys.F1);
-                Finish(terminal);
-                Assert.Equal(true, Object(terminal, drive).GetParameter("IsCalibrated").Value);
-                Assert.Equal(true, Object(terminal, drive).GetParameter("IsHomed").Value);
-            }
-        }
-
         [Fact]
         public void TeachParkstationSavesTheAdjustedPosition()
         {
@@ -102,12 +87,14 @@ namespace LocalTerminal.Tests
             using (var terminal = new Terminal())
             {
                 var modules = new List<IMachineObjectData> { terminal.Named("Incubator 1"), terminal.Named("Valve Drive 1") };
+                terminal.Update("Incubator 1", data => { data.TeachPoints.Clear(); data.TeachPoints.Add(Terminal.Mm(1, 2, 3)); });
                 Start(terminal, new SetupModulesWorkflow(terminal.Controller, modules));
                 terminal.Press(Keys.F2);
                 Assert.Equal(new[] { "Insert space", "Delete character", "Clear text", "Insert space" }, terminal.Shell.MenuItems);
                 terminal.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.F1, Keys.F1);
                 Finish(terminal);
                 Assert.Equal("Incubator 1_", Object(terminal, modules[0].GetReference()).Name);
+                Assert.True(Object(terminal, modules[0].GetReference()).TeachPoints.Single().EpsilonEquals(Terminal.Mm(1, 2, 3), 0.00001));
             }
         }
 
