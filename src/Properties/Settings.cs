@@ -14,6 +14,20 @@ namespace Telbezo.Palplus.LocalTerminal.Properties
             get { return defaultInstance; }
         }
 
+        /// <summary>
+        /// Mono writes a setting that still holds its default value as empty; every value is set
+        /// before saving so that each keeps what it holds.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsPropertyValue value in PropertyValues)
+            {
+                value.PropertyValue = value.PropertyValue;
+            }
+
+            base.Save();
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("0000")]
         public string Password

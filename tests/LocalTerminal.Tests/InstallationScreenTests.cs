@@ -95,20 +95,34 @@ namespace LocalTerminal.Tests
         }
 
         [Fact]
-        public void ChosenCultureBecomesTheTerminalsAndIsKept()
+        public void ChosenCultureBecomesTheTerminalsAndIsKeptWithTheStoredPassword()
         {
             var original = CultureInfo.CurrentCulture;
             try
             {
+                // A fresh settings folder: the password is the default one, stored nowhere.
+                var local = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
+                foreach (var folder in Directory.GetDirectories(local).SelectMany(company => Directory.GetDirectories(company, "LocalTerminal.Tests*")))
+                {
+                    Directory.Delete(folder, true);
+                }
+
+                Settings.Default.Reload();
                 using (var terminal = new Terminal())
                 {
                     var screen = Show(terminal, AccessLevels.Admin);
                     OpenTask(terminal, screen, 0);
                     terminal.Press(Keys.Up, Keys.Up, Keys.Down, Keys.Down, Keys.F1);
                     Assert.Equal("de-DE", CultureInfo.CurrentCulture.Name);
-                    Settings.Default.Reload();
-                    Assert.Equal("de-DE", Settings.Default.Culture);
                     Assert.True(screen.TaskList.First().IsClosed);
+                }
+
+                Settings.Default.Reload();
+                Assert.Equal("de-DE", Settings.Default.Culture);
+                using (var terminal = new Terminal())
+                {
+                    UserRoleAndTextTests.ChooseRole(terminal, AccessLevels.Service, "0000");
+                    Assert.Equal(AccessLevels.Service, terminal.Controller.UserRole);
                 }
             }
             finally

@@ -92,7 +92,7 @@ namespace LocalTerminal.Tests
         /// <summary>
         /// Home Menu, About, the role with the knob, then the password (left on the text screen when null).
         /// </summary>
-        private static void ChooseRole(Terminal terminal, AccessLevels role, string password)
+        internal static void ChooseRole(Terminal terminal, AccessLevels role, string password)
         {
             terminal.Menu("About");
             var steps = System.Array.IndexOf(ChangeUserRoleScreenModel.UserRoles, role);
