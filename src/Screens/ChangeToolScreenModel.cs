@@ -51,12 +51,36 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         }
 
         /// <summary>
-        /// Leaves the dialog; a workflow that has not shown a page yet ends.
+        /// Leaves the dialog (not while the tool is being changed); a workflow that has not shown a page yet ends.
         /// </summary>
         public override void HandleBackButtonPressed()
         {
+            if (GetExecutor().IsBusy)
+            {
+                return;
+            }
+
             Controller.ActivatePreviousScreen();
             if (Workflow.ActivePage == null)
+            {
+                Controller.AbortWorkflow();
+            }
+        }
+
+        /// <summary>
+        /// Like Back, Home and Stop are ignored while the tool is being changed; Stop otherwise ends the workflow.
+        /// </summary>
+        public override void HandleHomeButtonPressed()
+        {
+            if (!GetExecutor().IsBusy)
+            {
+                base.HandleHomeButtonPressed();
+            }
+        }
+
+        public override void HandleCancelRequested()
+        {
+            if (!GetExecutor().IsBusy)
             {
                 Controller.AbortWorkflow();
             }

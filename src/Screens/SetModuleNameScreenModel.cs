@@ -37,6 +37,14 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             }
         }
 
+        /// <summary>
+        /// Stop ends the workflow; the name is saved only by OK.
+        /// </summary>
+        public override void HandleCancelRequested()
+        {
+            Controller.CloseWorkflow();
+        }
+
         protected override void Confirm()
         {
             var update = Controller.MachineServices.DataService.GetMachineObject(module.GetReference()).CreateUpdateObject();

@@ -27,6 +27,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             }
 
             Workflow = workflow;
+            CancellationToken = CancellationTokenSource.CreateLinkedTokenSource(workflow.Controller.CancellationToken).Token;
         }
 
         public ApplicationWorkflowBase Workflow { get; private set; }
@@ -71,6 +72,44 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         protected Guid ClientId
         {
             get { return Controller.ClientId; }
+        }
+
+        /// <summary>
+        /// Stop: cancels the page's running activity; otherwise drops an edit and closes the workflow.
+        /// </summary>
+        public override void HandleCancelRequested()
+        {
+            if (IsUtilityActivityRunning)
+            {
+                CancellationToken.Source.Cancel();
+                return;
+            }
+
+            if (IsInEditMode)
+            {
+                OnPropertyChanged(ParameterEditCancelled);
+            }
+
+            CleanupAndCloseWorkflowAsync(true);
+        }
+
+        /// <summary>
+        /// Back and Home do nothing while an activity of the page runs.
+        /// </summary>
+        public override void HandleBackButtonPressed()
+        {
+            if (!IsUtilityActivityRunning)
+            {
+                base.HandleBackButtonPressed();
+            }
+        }
+
+        public override void HandleHomeButtonPressed()
+        {
+            if (!IsUtilityActivityRunning)
+            {
+                base.HandleHomeButtonPressed();
+            }
         }
 
         public virtual void ExecuteNextPage()
@@ -141,14 +180,15 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
         /// <summary>
         /// Runs an activity task on the arm's executor; a failure shows its error, then the given steps
-        /// follow on this thread (on success, and always at the end).
+        /// follow on this thread (on success, and always at the end). Once Stop cancelled the page's
+        /// activity, neither the error nor the success steps follow.
         /// </summary>
         protected void RunActivity(Task<IActivityResultData> task, Action onSucceed, Action onTerminate)
         {
             task.ContinueWith(new Continuation<IActivityResultData>
             {
-                OnFail = ShowRuntimeError,
-                OnSucceed = succeeded => (onSucceed ?? delegate { })(),
+                OnFail = failed => { if (!CancellationToken.IsCancellationRequested) ShowRuntimeError(failed); },
+                OnSucceed = succeeded => { if (!CancellationToken.IsCancellationRequested) (onSucceed ?? delegate { })(); },
                 OnTerminate = terminated => (onTerminate ?? delegate { })()
             }, TaskScheduler.FromCurrentSynchronizationContext());
             task.Start(GetAppropriateExecutor(robotArmModel));

@@ -113,6 +113,25 @@ namespace LocalTerminal.Tests
         }
 
         [Fact]
+        public void BackIsIgnoredWhileThePageMovesAndStopClosesTheWorkflowAndReleasesTheMachine()
+        {
+            using (var terminal = new Terminal())
+            {
+                var c = terminal.Controller;
+                Start(terminal, new TeachModulesWorkflow(c, c.RobotResources.LeftRobotArm, c.ParkStationModel, new[] { terminal.Named("Incubator 1") }));
+                terminal.Press(Keys.Escape);
+                Assert.IsType<TeachPositionScreenModel>(c.CurrentScreen);
+                terminal.Pump(() => terminal.Head().EpsilonEquals(Terminal.Mm(600, 120, 40), 0.00001));
+                terminal.Press(Keys.Enter, Keys.Down, Keys.Pause);
+                terminal.Pump(() => c.ActiveWorkflow == null);
+                Assert.Null(c.ActiveWorkflow);
+                Assert.True(terminal.Head().EpsilonEquals(new Vector(), 0.00001));
+                Assert.True(terminal.Named("Incubator 1").TeachPoints.Single().EpsilonEquals(Terminal.Mm(600, 120, 40), 0.00001));
+                Assert.True(c.StartMaintenanceMode() && c.LockRoboterResources(c.RobotArmModels));
+            }
+        }
+
+        [Fact]
         public void CheckModulesMovesToEachModulesTeachPoint()
         {
             using (var terminal = new Terminal())
