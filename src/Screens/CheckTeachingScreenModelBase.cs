@@ -89,6 +89,16 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             get { return MachineObject.Name; }
         }
 
+        public override string StatusText
+        {
+            get { return TerminalResources.Task_CheckTeachingModules; }
+        }
+
+        public override string InfoText
+        {
+            get { return TerminalResources.InfoText_CheckTeaching; }
+        }
+
         /// <summary>
         /// Moves the arm to the machine object's teach point; afterwards Next goes on.
         /// </summary>

@@ -32,6 +32,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             Model.ToggleEditMode();
             selectorLabel.Text = Model.IsInEditMode ? EnterTextScreenModel.Characters : string.Empty;
+            HandlePropertyChanged(this, null);
         }
 
         protected override void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -7,7 +7,7 @@ using Telbezo.Palplus.PalPlusApi;
 namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 {
     /// <summary>
-    /// Lists the machine's modules (or only its tools) by name; the chosen one opens its module screen.
+    /// Lists the machine's modules (or only its tools) open to the user's role by name; the chosen one opens its module screen.
     /// </summary>
     public class ModuleListScreenModel : ApplicationScreenModelBase
     {
@@ -57,7 +57,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             var modules = toolsOnly
                 ? dataService.GetMachineObjects(ParameterFragment.Basic).Where(module => module.MachineObjectDescription.HasCapability("ITool"))
                 : dataService.GetMachineObjectTrees().Select(tree => dataService.GetMachineObject(tree.Node, ParameterFragment.Basic));
-            Items = modules.OrderBy(module => module.Name, new MixedComparer()).ToList();
+            Items = modules.Where(module => (module.MachineObjectDescription.AccessLevel & Controller.UserRole) > 0).OrderBy(module => module.Name, new MixedComparer()).ToList();
             OnPropertyChanged(ItemsChanged);
             SelectedIndex = selectedIndex;
         }

@@ -18,6 +18,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             : base(module.Name, statusText, module.Name, null)
         {
             this.module = module;
+            TitleDescription = module.Name;
         }
 
         public override IEnumerable<IUserAction> UserActions

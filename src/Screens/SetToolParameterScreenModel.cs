@@ -122,10 +122,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             return choices[((index % choices.Count) + choices.Count) % choices.Count];
         }
 
-        public static string Format(IParameter parameter)
+        public string Format(IParameter parameter)
         {
             var value = parameter.Value as MachineObjectReference;
-            return string.Format(CultureInfo.CurrentCulture, "{0}: {1} {2}", parameter.Name, value != null ? "#" + value.ObjectId : parameter.Value, parameter.Unit != null ? parameter.Unit.Symbol : string.Empty);
+            return string.Format(CultureInfo.CurrentCulture, "{0}: {1} {2}", parameter.Name, value != null ? Controller.MachineServices.DataService.GetMachineObject(value, ParameterFragment.Basic).Name : parameter.Value, parameter.Unit != null ? parameter.Unit.Symbol : string.Empty);
         }
     }
 }

@@ -29,7 +29,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         protected override void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             parameterList.Items.Clear();
-            parameterList.Items.AddRange(Model.Parameters.Select(parameter => (object)SetToolParameterScreenModel.Format(parameter)).ToArray());
+            parameterList.Items.AddRange(Model.Parameters.Select(parameter => (object)Model.Format(parameter)).ToArray());
             if (parameterList.Items.Count > 0)
             {
                 parameterList.SelectedIndex = Model.SelectedIndex;

@@ -35,7 +35,7 @@ namespace Telbezo.Palplus.Simulation
             set => machine.Locked(() => machine.ClockOffset = value - DateTime.Now);
         }
 
-        /// <summary>Writes the objects and their parameters, with the comment, to a file in the temporary folder.</summary>
+        /// <summary>Writes the objects and their parameters (references by name, with units), with the comment, to a file in the temporary folder.</summary>
         public string CreateBackup(string comment) => machine.Locked(() =>
         {
             var file = Path.Combine(Path.GetTempPath(), "PalBackups", machine.Name + "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture) + ".xml");
@@ -46,7 +46,9 @@ namespace Telbezo.Palplus.Simulation
                 new XAttribute("Time", (DateTime.Now + machine.ClockOffset).ToString("s", CultureInfo.InvariantCulture)),
                 machine.AllObjects().Select(o => new XElement("Object",
                     new XAttribute("Id", o.Id), new XAttribute("Name", o.Name), new XAttribute("Description", o.Description.DescriptionName),
-                    o.Parameters.Select(p => new XElement("Parameter", new XAttribute("Name", p.Name), new XAttribute("Value", Convert.ToString(p.Value, CultureInfo.InvariantCulture) ?? string.Empty))),
+                    o.Parameters.Select(p => new XElement("Parameter", new XAttribute("Name", p.Name),
+                        new XAttribute("Value", p.Value is MachineObjectReference reference ? machine.RequireObject(reference).Name : Convert.ToString(p.Value, CultureInfo.InvariantCulture) ?? string.Empty),
+                        p.Unit == null ? null : new XAttribute("Unit", p.Unit.Symbol))),
                     o.TeachPoints.Select(t => new XElement("TeachPoint", new XAttribute("Value", t.ToString())))))).Save(file);
             return file;
         });

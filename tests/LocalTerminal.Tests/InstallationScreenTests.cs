@@ -142,7 +142,10 @@ namespace LocalTerminal.Tests
                 OpenTask(terminal, screen, 12);
                 terminal.Press(Keys.F1);
                 var file = System.Text.RegularExpressions.Regex.Match(terminal.Shell.MessageText, "file (.*\\.xml)").Groups[1].Value;
-                Assert.Contains("Comment=\"Backup after installation\"", File.ReadAllText(file));
+                var backup = File.ReadAllText(file);
+                Assert.Contains("Comment=\"Backup after installation\"", backup);
+                Assert.Contains("<Parameter Name=\"RackType\" Value=\"Rack Type VT54\" />", backup);
+                Assert.Contains("<Parameter Name=\"MinRetrHeight\" Value=\"10\" Unit=\"cm\" />", backup);
                 Assert.True(screen.TaskList.Last().IsClosed);
             }
         }

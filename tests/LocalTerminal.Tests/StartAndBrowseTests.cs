@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Telbezo.Palplus.Base;
 using Telbezo.Palplus.LocalTerminal.Application.Main;
 using Telbezo.Palplus.LocalTerminal.Application.Screens;
 using Xunit;
@@ -19,7 +20,12 @@ namespace LocalTerminal.Tests
             {
                 var home = terminal.Screen<ModuleListScreenModel>();
                 Assert.Equal("Modules", terminal.Shell.TitleText);
-                Assert.Equal(new[] { "Incubator 1", "Left Arm", "Park Station", "Rack 1", "Rack Type VT54", "SPME Syringe Type", "Syringe Type 10uL", "Valve Drive 1", "Vial 2mL" }, home.Items.Select(item => item.Name));
+                Assert.Equal(new[] { "Left Arm", "Park Station", "Rack 1", "Rack Type VT54", "SPME Syringe Type", "Syringe Type 10uL", "Valve Drive 1", "Vial 2mL" }, home.Items.Select(item => item.Name));
+
+                // The incubator is open to Service and above only.
+                terminal.Controller.UserRole = AccessLevels.Service;
+                terminal.Press(Keys.Home);
+                Assert.Equal("Incubator 1", home.Items.First().Name);
             }
         }
 
@@ -37,14 +43,14 @@ namespace LocalTerminal.Tests
         {
             using (var terminal = new Terminal())
             {
-                terminal.Press(Keys.Down, Keys.Enter);
+                terminal.Press(Keys.Enter);
                 var module = terminal.Screen<ModuleScreenModel>();
                 Assert.Equal("Left Arm", terminal.Shell.TitleText);
                 Assert.Equal(module.MachineObject.MachineObjectDescription.DisplayName, terminal.Shell.TitleDescriptionText);
                 Assert.Contains("MinRetrHeight: 10 cm", module.Parameters);
 
                 terminal.Press(Keys.Escape);
-                Assert.Equal(1, terminal.Screen<ModuleListScreenModel>().SelectedIndex);
+                Assert.Equal(0, terminal.Screen<ModuleListScreenModel>().SelectedIndex);
             }
         }
 
