@@ -77,9 +77,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
                 var resources = dataService.GetMachineObjects(
                     MachineObjectReference.FromDescription(RobotArmBasic.TypeName), ParameterFragment.DeviceInformation);
 
-                if (resources != null && resources.Any(resource => GetRobotResource(resource) == robotResource))
+                var resource = resources == null ? null : resources.FirstOrDefault(arm => GetRobotResource(arm) == robotResource);
+                if (resource != null)
                 {
-                    robotArmReferenceReference = resources.First(resource => GetRobotResource(resource) == robotResource).GetReference();
+                    robotArmReferenceReference = resource.GetReference();
                 }
 
                 // Fill the limit lists before anything else, so the limit getters have three
