@@ -248,6 +248,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 catch (PalException ex)
                 {
                     logger.ErrorException("Could not home needle guide drive.", ex);
+                    this.CloseWorkflow(showHomeScreen, result);
                 }
             }
             else

@@ -151,12 +151,15 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// <param name="e">Event args</param>
         protected override void HandleScreenDeactivated(object sender, EventArgs e)
         {
-            // The timer is disposed and cleared so no callback moves the arm after the screen
-            // leaves, and the next AdjustNeedlePenetration builds a new one.
-            if (retentionTimer != null)
+            // The timer is disposed and cleared under the callbacks' lock, so no callback moves the
+            // arm after the screen leaves, and the next AdjustNeedlePenetration builds a new one.
+            lock (this)
             {
-                retentionTimer.Dispose();
-                retentionTimer = null;
+                if (retentionTimer != null)
+                {
+                    retentionTimer.Dispose();
+                    retentionTimer = null;
+                }
             }
         }
 
@@ -561,6 +564,13 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                     {
                         lock (this)
                         {
+                            // A callback that runs after the screen left finds no timer and does
+                            // not move.
+                            if (retentionTimer == null)
+                            {
+                                return;
+                            }
+
                             // The timer is stopped before moving so ticks cannot pile up while the
                             // move runs; it is only restarted below if the target was not reached.
                             retentionTimer.Change(Timeout.Infinite, Timeout.Infinite);
@@ -610,12 +620,23 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                         // The timer is re-armed only while the arm is still at least one
                         // granularity step (0.5 mm) away from the target. Once within it,
                         // retention stops until the next call to AdjustNeedlePenetration.
-                        if (Math.Abs(timerZPosition.ValueSI - ActualZPosition) >= DefaultAdjustmentGranularity.ValueSI)
+                        // A failed read of Z is logged like a failed move.
+                        try
                         {
-                            lock (this)
+                            if (Math.Abs(timerZPosition.ValueSI - ActualZPosition) >= DefaultAdjustmentGranularity.ValueSI)
                             {
-                                retentionTimer.Change(1000, 1000);
+                                lock (this)
+                                {
+                                    if (retentionTimer != null)
+                                    {
+                                        retentionTimer.Change(1000, 1000);
+                                    }
+                                }
                             }
+                        }
+                        catch (Exception exc)
+                        {
+                            logger.ErrorException(@"Retention-timer callback: Error encountered!", exc);
                         }
                     };
                 }

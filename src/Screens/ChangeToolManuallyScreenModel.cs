@@ -414,13 +414,14 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                     },
                     OnTerminate = task =>
                     {
-                        // On cancellation the workflow is aborted, otherwise the next screen is
-                        // activated. The success handler itself does nothing.
+                        // On cancellation the workflow is aborted; after a failure the page stays
+                        // with the error shown; otherwise the next screen is activated. The success
+                        // handler itself does nothing.
                         if (CancellationToken.IsCancellationRequested)
                         {
                             controller.AbortWorkflow();
                         }
-                        else
+                        else if (!task.Failed)
                         {
                             // normal workflow - activate screen
                             controller.ActivateNextScreen();

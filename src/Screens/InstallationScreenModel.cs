@@ -297,7 +297,8 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             hasParkStation &&
             isRobotArmCalibrated &&
             isRobotArmHomed &&
-            hasTool
+            hasTool &&
+            isAcceessLevelAboveUser
             );
 
          taskList.Add(taskCheckTeachingModules);

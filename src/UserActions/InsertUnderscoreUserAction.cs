@@ -26,7 +26,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.UserActions
         /// <param name="enterTextScreenModel">The enter text screen model on that this instance should act on.</param>
         /// <param name="menuPath">The menu path to this user action.</param>
         public InsertUnderscoreUserAction(SetModuleNameScreenModel enterTextScreenModel, IEnumerable<string> menuPath)
-            : base(TerminalResources.MenuItem_InsertSpace, menuPath)
+            : base(TerminalResources.MenuItem_InsertUnderscore, menuPath)
         {
             // Fail at construction, so IsExecutable and Execute can dereference the screen model
             // without null checks.

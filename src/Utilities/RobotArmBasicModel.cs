@@ -70,6 +70,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
 
             this.dataService = dataService;
 
+            // Fill the limit lists before anything else, so the limit getters have three entries
+            // even if the arm lookup, Reload or a later retrieval fails.
+            SetDefaultAxesLimits();
+
             try
             {
                 // The first robot arm object on this model's head is used. If none exists the
@@ -82,10 +86,6 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
                 {
                     robotArmReferenceReference = resource.GetReference();
                 }
-
-                // Fill the limit lists before anything else, so the limit getters have three
-                // entries even if Reload or a later retrieval fails.
-                SetDefaultAxesLimits();
 
                 // Reload may fail or return early. Check IsValid after construction rather than
                 // assuming success.
@@ -407,9 +407,9 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
 
                 if (this.robotArmReferenceReference != null)
                 {
-                    // Reads only device information. The arm's Children list is then searched for
-                    // the adapter.
-                    var robotArmReference = dataService.GetMachineObject(this.robotArmReferenceReference, ParameterFragment.DeviceInformation);
+                    // Read with its children, as Reload reads it, because the arm's Children list
+                    // is then searched for the adapter.
+                    var robotArmReference = dataService.GetMachineObject(this.robotArmReferenceReference, ParameterFragment.Children);
                     if (robotArmReference != null)
                     {
                         this.robotArm = robotArmReference.ToModelObject<RobotArmBasic>();
@@ -498,6 +498,13 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
                 {
                     upperAxisLimits.Add(this.driveZ.UpperAxisLimit.QuantityValue);
                     lowerAxisLimits.Add(this.driveZ.LowerAxisLimit.QuantityValue);
+                }
+
+                // A drive that read back as null would shift the axes, so the fixed defaults are
+                // used then, as on a service error.
+                if (upperAxisLimits.Count < 3)
+                {
+                    SetDefaultAxesLimits();
                 }
             }
             catch (PalException ex)

@@ -20,8 +20,8 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows {
         private readonly CultureInfo culture = CultureInfo.CurrentCulture;
 
         /// <summary>
-        /// The total shown in every page title. UpdatePages does not recompute it when the
-        /// parameter page is skipped.
+        /// The total shown in every page title; UpdatePages sets it to 1 when the parameter page is
+        /// skipped.
         /// </summary>
         private int pageCount = 2;
 
@@ -79,6 +79,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows {
             // Only a RobotArmLsiModel can get the parameter page. Other arm types give null here
             // and skip it.
             var roboScara = this.robotArmModel as RobotArmLsiModel;
+            if (roboScara == null || !roboScara.AdapterControl.Children.Any())
+            {
+                this.pageCount = 1;
+            }
 
             this.AddPage(
                 new ChangeToolManuallyScreenView(),

@@ -17,7 +17,7 @@ namespace LocalTerminal.Tests
     {
         [Theory]
         [InlineData("machine.xml", AccessLevels.Service, false, "TTTFTTTTFTTTT", "The reference point is not defined.")]
-        [InlineData("machine.xml", AccessLevels.User, false, "FFFFFFFFFFFTF", "The reference point is not defined.")]
+        [InlineData("machine.xml", AccessLevels.User, false, "FFFFFFFFFFFFF", "The reference point is not defined.")]
         [InlineData("machine.xml", AccessLevels.Admin, true, "TTTFTFFFFTFFT", "The drives are not calibrated.")]
         [InlineData("two-arms.xml", AccessLevels.Service, false, "TTTFFFFFFFFFT", "A park station is needed for this task.")]
         [InlineData("no-arm.xml", AccessLevels.Service, false, "TTTFFFFFFFFFT", "A robot arm is needed for this task.")]

@@ -90,7 +90,7 @@ namespace LocalTerminal.Tests
                 terminal.Update("Incubator 1", data => { data.TeachPoints.Clear(); data.TeachPoints.Add(Terminal.Mm(1, 2, 3)); });
                 Start(terminal, new SetupModulesWorkflow(terminal.Controller, modules));
                 terminal.Press(Keys.F2);
-                Assert.Equal(new[] { "Insert space", "Delete character", "Clear text", "Insert space" }, terminal.Shell.MenuItems);
+                Assert.Equal(new[] { "Insert space", "Delete character", "Clear text", "Insert underscore" }, terminal.Shell.MenuItems);
                 terminal.Press(Keys.Down, Keys.Down, Keys.Down, Keys.Enter, Keys.F1, Keys.F1);
                 Finish(terminal);
                 Assert.Equal("Incubator 1_", Object(terminal, modules[0].GetReference()).Name);

@@ -43,6 +43,30 @@ namespace LocalTerminal.Tests
         }
 
         [Fact]
+        public void ZDriveLosingItsHomeWhileTheNeedleFollowsIsLoggedForTheMoveAndTheZReading()
+        {
+            var log = new NLog.Targets.MemoryTarget { Layout = "${message}" };
+            NLog.Config.SimpleConfigurator.ConfigureForTargetLogging(log, NLog.LogLevel.Error);
+            using (var terminal = new Terminal())
+            {
+                Assert.True(Start(terminal));
+                terminal.Press(Keys.F1);
+                terminal.Pump(() => terminal.Shell.LeftSoftKeyText == "Next");
+
+                terminal.Press(Keys.Enter, Keys.Down, Keys.Down);
+                terminal.Update("Z Drive", drive => drive.SetValue("IsHomed", false));
+                System.Threading.Thread.Sleep(1500);
+                terminal.Pump();
+                terminal.Update("Z Drive", drive => drive.SetValue("IsHomed", true));
+                Assert.Equal(90, NeedleZ(terminal), 6);
+                Assert.IsType<AdjustNeedlePenetrationScreenModel>(terminal.Controller.CurrentScreen);
+            }
+
+            NLog.LogManager.Configuration = null;
+            Assert.Equal(2, log.Logs.Count(line => line.StartsWith("Retention-timer callback")));
+        }
+
+        [Fact]
         public void MissingVialTypeIsReportedAndTheMachineIsReleased()
         {
             using (var terminal = new Terminal("bench.xml"))
