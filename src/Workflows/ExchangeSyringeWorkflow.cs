@@ -79,10 +79,8 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows {
             // Only a RobotArmLsiModel can get the parameter page. Other arm types give null here
             // and skip it.
             var roboScara = this.robotArmModel as RobotArmLsiModel;
-            if (roboScara == null || !roboScara.AdapterControl.Children.Any())
-            {
-                this.pageCount = 1;
-            }
+            var hasParameterPage = roboScara != null && roboScara.AdapterControl.Children.Any();
+            this.pageCount = hasParameterPage ? 2 : 1;
 
             this.AddPage(
                 new ChangeToolManuallyScreenView(),
@@ -94,7 +92,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows {
                 });
 
             // The tool parameter page is added only when the arm's adapter control has children.
-            if(roboScara != null && roboScara.AdapterControl.Children.Any())
+            if(hasParameterPage)
             {
                 this.AddPage(
                 new SetToolParameterScreenView(),
