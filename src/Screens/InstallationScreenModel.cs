@@ -26,7 +26,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
       /// <summary>
       /// Set on each activation; true only for the Service or Admin role.
       /// </summary>
-      private bool isAcceessLevelAboveUser;
+      private bool isAccessLevelAboveUser;
       /// <summary>
       /// Incubator and valve drive modules, filled once when the screen is created; the Setup
       /// Modules task is only available while this holds at least one entry.
@@ -83,7 +83,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => controllerCopy.ActivateNextScreen(new SetRegionalSettingsScreenView(), new SetRegionalSettingsScreenModel()),
             null,
             () => true,
-            () => CanBeEdited && isAcceessLevelAboveUser);
+            () => CanBeEdited && isAccessLevelAboveUser);
 
          taskList.Add(taskRegionalSettings);
 
@@ -94,7 +94,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => controllerCopy.ActivateNextScreen(new SetDateTimeScreenView(), new SetDateTimeScreenModel()),
             null,
             () => true,
-            () => CanBeEdited && isAcceessLevelAboveUser);
+            () => CanBeEdited && isAccessLevelAboveUser);
 
          taskList.Add(taskDateTime);
 
@@ -105,7 +105,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => controllerCopy.ActivateNextScreen(new SetMachineNameScreenView(), new SetMachineNameScreenModel()),
             null,
             () => true,
-            () => CanBeEdited && isAcceessLevelAboveUser);
+            () => CanBeEdited && isAccessLevelAboveUser);
 
          taskList.Add(taskSetMachineName);
 
@@ -116,7 +116,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => controllerCopy.ActivateNextScreen(new SetupNetworkScreenView(), new SetupNetworkScreenModel()),
             null,
             () => true,
-            () => CanBeEdited && AppEnvironment.IsWindowsCE && isAcceessLevelAboveUser);
+            () => CanBeEdited && AppEnvironment.IsWindowsCE && isAccessLevelAboveUser);
 
          taskList.Add(taskSetupNetwork);
 
@@ -137,7 +137,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             CanBeEdited &&
             controllerCopy.RobotResources.HasLeftRobotArm &&
             hasParkStation &&
-            isAcceessLevelAboveUser
+            isAccessLevelAboveUser
             );
 
          taskList.Add(taskCalibrateDrives);
@@ -159,7 +159,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                hasParkStation &&
                isRobotArmCalibrated &&
                isRobotArmHomed &&
-               isAcceessLevelAboveUser
+               isAccessLevelAboveUser
                );
 
          taskList.Add(taskTeachParkstation);
@@ -170,7 +170,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             TerminalResources.Task_ConfigureSpmeTool,
             () =>
                {
-                  var workflow = new ConfigureSpmeWorkflow(controllerCopy, robotArmModel, parkStationModel, GetSpmeToools());
+                  var workflow = new ConfigureSpmeWorkflow(controllerCopy, robotArmModel, parkStationModel, GetSpmeTools());
                   controllerCopy.StartWorkflow(workflow);
 
                },
@@ -183,7 +183,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                isRobotArmCalibrated && 
                isRobotArmHomed && 
                hasTool &&
-               isAcceessLevelAboveUser
+               isAccessLevelAboveUser
                );
 
          taskList.Add(taskConfigureSpmeTool);
@@ -208,7 +208,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             isRobotArmCalibrated && 
             isRobotArmHomed && 
             hasTool &&
-            isAcceessLevelAboveUser
+            isAccessLevelAboveUser
             );
 
          taskList.Add(taskReferenceTool);
@@ -232,7 +232,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             isRobotArmHomed && 
             hasPrimaryParkstation &&
             hasTool &&
-            isAcceessLevelAboveUser
+            isAccessLevelAboveUser
             );
 
          taskList.Add(taskCalibrateTools);
@@ -252,7 +252,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             CanBeEdited &&
             controllerCopy.RobotResources.HasLeftRobotArm &&
             hasParkStation &&
-            isAcceessLevelAboveUser
+            isAccessLevelAboveUser
             );
 
          taskList.Add(taskSetupModules);
@@ -275,7 +275,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             isRobotArmCalibrated &&
             isRobotArmHomed &&
             hasTool &&
-            isAcceessLevelAboveUser
+            isAccessLevelAboveUser
             );
 
          taskList.Add(taskTeachModules);
@@ -298,7 +298,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             isRobotArmCalibrated &&
             isRobotArmHomed &&
             hasTool &&
-            isAcceessLevelAboveUser
+            isAccessLevelAboveUser
             );
 
          taskList.Add(taskCheckTeachingModules);
@@ -310,7 +310,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             () => controllerCopy.ActivateNextScreen(new MakeUserBackupScreenView(), new MakeUserBackupScreenModel(TerminalResources.MakeUserBackupCommentAfterInstallation)), 
             null,
             () => true, 
-            () => CanBeEdited && isAcceessLevelAboveUser);
+            () => CanBeEdited && isAccessLevelAboveUser);
 
          taskList.Add(taskMakeBackup);
 
@@ -333,7 +333,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
          robotArmModel = controllerCopy.RobotArmModel;
          parkStationModel = new ParkStationModel(controllerCopy.MachineServices.DataService);
 
-         GetIIncubatrAndIValveDriveModules();
+         GetIIncubatorAndIValveDriveModules();
 
          base.HandleScreenCreated(sender, e);
       }
@@ -381,7 +381,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
          isRobotArmHomed = robotArmModel.IsRobotArmHomed;
          // Role is a bit set; any Service or Admin bit qualifies. For example, Admin combined with
          // User gives true.
-         isAcceessLevelAboveUser = (userRole & (AccessLevels.Service | AccessLevels.Admin)) > 0;
+         isAccessLevelAboveUser = (userRole & (AccessLevels.Service | AccessLevels.Admin)) > 0;
 
          // Runs after all flags are set and before base activation, so the texts match the current
          // state.
@@ -456,17 +456,17 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
             foreach (var tree in machineObjectTrees)
             {
-               var result = FindITeachTargetCapability(tree);
-               if (result.Count() > 0)
+               var teachTargets = FindITeachTargetCapability(tree);
+               if (teachTargets.Count() > 0)
                {
-                  foreach (var res in result)
+                  foreach (var teachTarget in teachTargets)
                   {
-                     var teachPointNumber = res.TeachPoints.Count();
-                     var accessLevel = (res.MachineObjectDescription.AccessLevel & terminalController.UserRole);
+                     var teachPointNumber = teachTarget.TeachPoints.Count();
+                     var accessLevel = (teachTarget.MachineObjectDescription.AccessLevel & terminalController.UserRole);
                      
                      if (teachPointNumber == 1 && accessLevel > 0)
                      {
-                        palModulesToTeach.Add(res);
+                        palModulesToTeach.Add(teachTarget);
                      }
                   }
                }
@@ -483,7 +483,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
       /// <summary>
       /// Only tools with the IToolFiber capability are collected, whether mounted or parked.
       /// </summary>
-      private IEnumerable<IMachineObjectData> GetSpmeToools()
+      private IEnumerable<IMachineObjectData> GetSpmeTools()
       {
          var spmeTools = new List<IMachineObjectData>();
 
@@ -561,7 +561,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
          }
 
          // The text is cleared only when editing is off and the role is not above user.
-         if (!CanBeEdited && !isAcceessLevelAboveUser)
+         if (!CanBeEdited && !isAccessLevelAboveUser)
          {
             notExecutableInfo = String.Empty;
          }
@@ -605,9 +605,9 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
          try
          {
             // get MachineObjectDescription
-            var result = terminalController.MachineServices.DataService.GetMachineObjectDescription(moTree.Node.DescriptionName).HasCapability("ITeachTarget");
+            var isTeachTarget = terminalController.MachineServices.DataService.GetMachineObjectDescription(moTree.Node.DescriptionName).HasCapability("ITeachTarget");
 
-            if (result == true)
+            if (isTeachTarget)
             {
                moDataList.Add(terminalController.MachineServices.DataService.GetMachineObject(moTree.Node));
             }
@@ -630,7 +630,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
       /// <summary>
       /// fill palModules list with IIncubator and IValveDrive objects
       /// </summary>
-      private void GetIIncubatrAndIValveDriveModules()
+      private void GetIIncubatorAndIValveDriveModules()
       {
          var terminalController = Controller;
 
@@ -644,11 +644,11 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
          var moList = terminalController.MachineServices.DataService.GetMachineObjects(ParameterFragment.Empty);
 
-         foreach (var o in moList)
+         foreach (var machineObject in moList)
          {
-            if (o.MachineObjectDescription.HasCapability("IIncubator") || o.MachineObjectDescription.HasCapability("IValveDrive"))
+            if (machineObject.MachineObjectDescription.HasCapability("IIncubator") || machineObject.MachineObjectDescription.HasCapability("IValveDrive"))
             {
-               palModules.Add(o);
+               palModules.Add(machineObject);
             }
          }
       }

@@ -38,7 +38,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         /// </summary>
         private readonly Quantity retractionHeightOffset = new Quantity(0.5, "cm");
         private bool lastCheckPlungerValue;
-        private MachineObjectReference robotArmReferenceReference;
+        private MachineObjectReference robotArmReference;
         /// <summary>
         /// Index 0 = X, 1 = Y, 2 = Z. The W axis has no flag slot.
         /// </summary>
@@ -84,7 +84,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
                 var resource = resources == null ? null : resources.FirstOrDefault(arm => GetRobotResource(arm) == robotResource);
                 if (resource != null)
                 {
-                    robotArmReferenceReference = resource.GetReference();
+                    robotArmReference = resource.GetReference();
                 }
 
                 // Reload may fail or return early. Check IsValid after construction rather than
@@ -137,7 +137,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         /// <value>The robot arm reference.</value>
         public MachineObjectReference RobotArmReference
         {
-            get { return this.robotArmReferenceReference; }
+            get { return this.robotArmReference; }
         }
 
         /// <summary>
@@ -310,10 +310,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
                 IsValid = false;
                 CurrentMountedTool = null;
 
-                if (this.robotArmReferenceReference != null)
+                if (this.robotArmReference != null)
                 {
                     this.robotArm =
-                        dataService.GetMachineObject(robotArmReferenceReference,
+                        dataService.GetMachineObject(robotArmReference,
                                                           ParameterFragment.Children).ToModelObject
                             <RobotArmBasic>();
 
@@ -405,23 +405,23 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
                 // Cleared up front, so failure paths report no mounted tool.
                 CurrentMountedTool = null;
 
-                if (this.robotArmReferenceReference != null)
+                if (this.robotArmReference != null)
                 {
                     // Read with its children, as Reload reads it, because the arm's Children list
                     // is then searched for the adapter.
-                    var robotArmReference = dataService.GetMachineObject(this.robotArmReferenceReference, ParameterFragment.Children);
-                    if (robotArmReference != null)
+                    var robotArmData = dataService.GetMachineObject(this.robotArmReference, ParameterFragment.Children);
+                    if (robotArmData != null)
                     {
-                        this.robotArm = robotArmReference.ToModelObject<RobotArmBasic>();
+                        this.robotArm = robotArmData.ToModelObject<RobotArmBasic>();
                         if (robotArm.Children.Count() > 0)
                         {
                             var adapterReference = robotArm.Children.FirstOrDefault(x => x.DescriptionName.Equals(AdapterControl.TypeName));
                             if (adapterReference != null)
                             {
-                                var lAdapterControl = dataService.GetMachineObject(adapterReference, ParameterFragment.Children);
-                                if (lAdapterControl != null)
+                                var adapterControlData = dataService.GetMachineObject(adapterReference, ParameterFragment.Children);
+                                if (adapterControlData != null)
                                 {
-                                    this.adapterControl = lAdapterControl.ToModelObject<AdapterControl>();
+                                    this.adapterControl = adapterControlData.ToModelObject<AdapterControl>();
                                     foreach (var adapterChild in this.adapterControl.Children)
                                     {
                                         var description = dataService.GetMachineObjectDescription(adapterChild.DescriptionName);
@@ -641,10 +641,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
 
                 // The change is applied to an update object and then saved through the data
                 // service. Callers must reload or re-read the flags to see the new value.
-                var axisTemp = axis.CreateUpdateObject();
+                var axisUpdate = axis.CreateUpdateObject();
 
-                axisTemp.SetValue("IsCalibrated", value);
-                this.dataService.SaveMachineObject(axisTemp);
+                axisUpdate.SetValue("IsCalibrated", value);
+                this.dataService.SaveMachineObject(axisUpdate);
             }
             catch (PalException ex)
             {
@@ -665,9 +665,9 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
                 {
                     // The update is built from the cached adapter. Call ReloadTool or Reload first
                     // for current data.
-                    var axis = this.adapterControl.CreateUpdateObject().ToModelObject<AdapterControl>();
-                    axis.ToolEepromAccess.Value = value;
-                    this.dataService.SaveMachineObject(axis);
+                    var adapterUpdate = this.adapterControl.CreateUpdateObject().ToModelObject<AdapterControl>();
+                    adapterUpdate.ToolEepromAccess.Value = value;
+                    this.dataService.SaveMachineObject(adapterUpdate);
                 }
                 else
                 {
