@@ -15,8 +15,6 @@ namespace Telbezo.Palplus.LocalTerminal.Application.UserActions {
     using Telbezo.Palplus.LocalTerminal.UIFramework;
     using Telbezo.Palplus.Resources;
 
-    using PalPalus = Telbezo.Palplus.Base;
-
     /// <summary>
     /// Benutzeraktion zum manuellen Auswechseln der Spritze.
     /// User action to exchange the syringe manually.
@@ -70,7 +68,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.UserActions {
             // Any one of Service, Administrator or SuperUser is enough, because the role is tested
             // as a flag set. A role that combines Service with other flags passes, and a role with
             // none of these bits gives 0 and is refused.
-            return ((int)role & (int)(AccessLevels.Service | AccessLevels.Administrator | AccessLevels.SuperUser)) > 0;
+            return (role & (AccessLevels.Service | AccessLevels.Administrator | AccessLevels.SuperUser)) > 0;
         }
 
         /// <summary>
@@ -172,11 +170,11 @@ namespace Telbezo.Palplus.LocalTerminal.Application.UserActions {
                         controller.StartWorkflow(workflow);
                     }
                 }
-                catch (PalPalus.Exceptions.PalException palExcep)
+                catch (PalException ex)
                 {
                     // Only PalException is caught and logged here; any other exception propagates
                     // to the caller.
-                    logger.ErrorException("Operation failed: ", palExcep);
+                    logger.ErrorException("Operation failed: ", ex);
                 }
             }
             else

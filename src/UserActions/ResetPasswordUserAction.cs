@@ -49,7 +49,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.UserActions
         {
             // Role is a flag set. Any overlap with ServicePlus or Service grants permission, e.g.
             // a role holding only ServicePlus passes.
-            return (((int)role & (int)(AccessLevels.ServicePlus | AccessLevels.Service)) > 0);
+            return ((role & (AccessLevels.ServicePlus | AccessLevels.Service)) > 0);
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.UserActions
         public override bool HasPermission(AccessLevels role)
         {
             // Only the Service flag grants this, unlike reset, which also accepts ServicePlus.
-            return (((int)role & (int)AccessLevels.Service) > 0);
+            return ((role & AccessLevels.Service) > 0);
         }
 
         /// <summary>

@@ -8,8 +8,6 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows {
     using Telbezo.Palplus.LocalTerminal.UIFramework;
     using Telbezo.Palplus.Resources;
 
-    using PalPlus = Telbezo.Palplus.Base;
-
     /// <summary>
     /// Klasse für den Spritzenwechsel-Workflow.
     /// Class for the exchange syringe workflow.
