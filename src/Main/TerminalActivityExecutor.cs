@@ -262,7 +262,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Main
                 }
                 else
                 {
-                    message = ModelTranslations.FormatMessage(MessagesKeys.ActivityExecution_General, new object[0]);
+                    message = ModelTranslations.FormatMessage(MessagesKeys.ActivityExecution_General);
                 }
 
                 ScreenHelper.ShowErrorDialog(this.controller.TerminalShell, this.controller.DefaultDialogTitle, message);

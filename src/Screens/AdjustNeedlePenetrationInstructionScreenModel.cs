@@ -212,7 +212,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// Homes the needle-guide drive of an RTC robot arm and then closes the workflow. For other
         /// arms the workflow is closed at once. Both flags are passed unchanged to CloseWorkflow.
         /// </summary>
-        private void HomePalDriveAsync(bool showHomeScreen, bool result)
+        private void HomePalDriveAsync(bool showHomeScreen, bool isClosed)
         {
             var controller = this.Controller;
             if (controller == null) { return; }
@@ -230,7 +230,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                     // to success.
                     task.ContinueWith(new Continuation<IActivityResultData>
                     {
-                        OnTerminate = (t) => { this.CloseWorkflow(showHomeScreen, result); },
+                        OnTerminate = (t) => { this.CloseWorkflow(showHomeScreen, isClosed); },
                     }, scheduler);
 
                     if (this.AcquireResource(this.RobotArmModel))
@@ -248,22 +248,22 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 catch (PalException ex)
                 {
                     logger.ErrorException("Could not home needle guide drive.", ex);
-                    this.CloseWorkflow(showHomeScreen, result);
+                    this.CloseWorkflow(showHomeScreen, isClosed);
                 }
             }
             else
             {
-                this.CloseWorkflow(showHomeScreen, result);
+                this.CloseWorkflow(showHomeScreen, isClosed);
             }
         }
 
-        private void CloseWorkflow(bool showHomeScreen, bool result)
+        private void CloseWorkflow(bool showHomeScreen, bool isClosed)
         {
             var controller = this.Controller;
             if (controller == null) { return; }
 
             // The workflow is closed before the home screen is activated.
-            controller.CloseWorkflow(new TaskListScreenModel.TaskStatus { IsClosed = result }, false);
+            controller.CloseWorkflow(new TaskListScreenModel.TaskStatus { IsClosed = isClosed }, false);
 
             if (showHomeScreen) { controller.ActivateHomeScreen(); }
         }

@@ -542,8 +542,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                             }
 
                             // ... for starting the next action
-                            ActivityTaskScheduler executor = GetAppropriateExecutor(RobotArmModel);
-                            spmeTask.Start(executor);
+                            spmeTask.Start(GetAppropriateExecutor(RobotArmModel));
                             // This blocks the timer thread-pool thread until the fiber task ends,
                             // so failures can be logged here.
                             spmeTask.Wait();
@@ -822,13 +821,13 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
                         // The needle is moved up by the current depth from wherever it actually
                         // is. Example: Z 0.055 m with depth 0.015 m moves to 0.040 m.
-                        var timerZPosition = new Quantity(ActualZPosition - PenetrationDepth.ValueSI,
+                        var retractZPosition = new Quantity(ActualZPosition - PenetrationDepth.ValueSI,
                                 PenetrationDepth.Unit.SIUnit);
                         controller.MachineServices.ExecutionService.MoveToPosition(ClientId,
                                 RobotArmModel.GetRobotArm().GetReference(),
                                                                                    RobotAxis.Z,
                                                                                    RobotPart.NeedleTipout,
-                                                                                   timerZPosition,
+                                                                                   retractZPosition,
                                                                                    true);
 
                         inTeachingMode = !LeaveTeachingMode(RobotArmModel.GetRobotArm().GetReference());
@@ -861,7 +860,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 // arms home the S drive first and the others close at once.
                 task.ContinueWith(new Continuation
                 {
-                    OnTerminate = delegate(Task task2)
+                    OnTerminate = delegate(Task t)
                     {
                         if (IsRtc)
                         {
@@ -1099,7 +1098,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 else
                 {
                     ScreenHelper.ShowInfoDialog(controller.TerminalShell, controller.DefaultDialogTitle,
-                                                ModelTranslations.FormatMessage(Resources.MessagesKeys.MessageRobotBusy, new object[0]));
+                                                ModelTranslations.FormatMessage(Resources.MessagesKeys.MessageRobotBusy));
                     controller.ActivateHomeScreen();
                 }
             }
@@ -1151,11 +1150,10 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             get
             {
-                TerminalController controller = Controller;
                 // This reads the needle-tip Z in SI units (metres), the same units as
                 // PenetrationDepth.ValueSI, so the two can be added and subtracted directly.
                 return
-                    controller.MachineServices.ExecutionService.GetPosition(
+                    Controller.MachineServices.ExecutionService.GetPosition(
                             RobotArmModel.GetRobotArm().GetReference(),
                             RobotAxis.Z,
                             RobotPart.NeedleTipout).ValueSI;
@@ -1169,7 +1167,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             get
             {
-                return (RobotArmModel as RobotArmRtcModel) != null;
+                return RobotArmModel is RobotArmRtcModel;
             }
         }
 
@@ -1180,7 +1178,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             get
             {
-                return (RobotArmModel as RobotArmRsiModel) != null;
+                return RobotArmModel is RobotArmRsiModel;
             }
         }
 
@@ -1191,7 +1189,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         {
             get
             {
-                return (RobotArmModel as RobotArmLsiModel) != null;
+                return RobotArmModel is RobotArmLsiModel;
             }
         }
 

@@ -512,7 +512,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                     // this case should never occur because screen changes are run exclusively
                     ScreenHelper.ShowInfoDialog(controller.TerminalShell,
                                                 controller.DefaultDialogTitle,
-                                                ModelTranslations.FormatMessage(MessagesKeys.MessageRobotBusy, new object[0]));
+                                                ModelTranslations.FormatMessage(MessagesKeys.MessageRobotBusy));
                     controller.AbortWorkflow();
                 }
             }
@@ -523,7 +523,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 logger.ErrorException("An internal error occured: ", e);
                 ScreenHelper.ShowInfoDialog(controller.TerminalShell,
                                             controller.DefaultDialogTitle,
-                                            ModelTranslations.FormatMessage(MessagesKeys.MessageNoRobotArm, new object[0]));
+                                            ModelTranslations.FormatMessage(MessagesKeys.MessageNoRobotArm));
                 controller.ActivateHomeScreen();
             }
         }

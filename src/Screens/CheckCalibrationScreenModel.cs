@@ -51,7 +51,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// </summary>
         public override string StatusText
         {
-            get { return string.Format(TerminalResources.StatusText_CheckToolCalibration); }
+            get { return TerminalResources.StatusText_CheckToolCalibration; }
         }
 
         /// <summary>

@@ -532,32 +532,32 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
          if (!controllerCopy.RobotResources.HasLeftRobotArm)
          {
             notExecutableInfo = ModelTranslations.FormatMessage(
-               MessagesKeys.MessageNoRobotArmForInstallation, new object[0]);
+               MessagesKeys.MessageNoRobotArmForInstallation);
          }
          else if (!hasParkStation)
          {
             notExecutableInfo = ModelTranslations.FormatMessage(
-               MessagesKeys.MessageParkstationNeededForInstallation, new object[0]);
+               MessagesKeys.MessageParkstationNeededForInstallation);
          }
          else if (!isRobotArmCalibrated)
          {
             notExecutableInfo = ModelTranslations.FormatMessage(
-               MessagesKeys.MessageDrivesNotCalibrated, new object[0]);
+               MessagesKeys.MessageDrivesNotCalibrated);
          }
          else if (!isRobotArmHomed)
          {
             notExecutableInfo = ModelTranslations.FormatMessage(
-               MessagesKeys.MessageDrivesNotHomed, new object[0]);
+               MessagesKeys.MessageDrivesNotHomed);
          }
          else if (!hasTool)
          {
             notExecutableInfo = ModelTranslations.FormatMessage(
-               MessagesKeys.MessageNoToolForInstallation, new object[0]);
+               MessagesKeys.MessageNoToolForInstallation);
          }
          else if (!hasPrimaryParkstation)
          {
             notExecutableInfo = ModelTranslations.FormatMessage(
-               MessagesKeys.MessageReferencePointNotDefined, new object[0]);
+               MessagesKeys.MessageReferencePointNotDefined);
          }
 
          // The text is cleared only when editing is off and the role is not above user.

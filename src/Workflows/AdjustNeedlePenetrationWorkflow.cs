@@ -127,7 +127,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows {
                     new ChangeToolScreenModel(TerminalResources.StatusText_AdjustPenetrationDepthScreen)
                         {
                             Title = page.Title, 
-                            TitleDescription = String.Format(TerminalResources.TitleDescription_AdjustNeedlePenetration),
+                            TitleDescription = TerminalResources.TitleDescription_AdjustNeedlePenetration,
                             InstructionText = TerminalResources.InfoText_PickTool,
                             Tool = this.parkStationModel.GetTools().FirstOrDefault(),
                             RobotArmModel = this.robotArmModel,

@@ -230,7 +230,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows
             // start maintenance mode
             if (!Controller.StartMaintenanceMode())
             {
-                ScreenHelper.ShowInfoDialog(controller.TerminalShell, controller.DefaultDialogTitle, ModelTranslations.FormatMessage(MessagesKeys.MessageRobotBusy, new object[0]));
+                ScreenHelper.ShowInfoDialog(controller.TerminalShell, controller.DefaultDialogTitle, ModelTranslations.FormatMessage(MessagesKeys.MessageRobotBusy));
                 return false;
             }
 
@@ -240,7 +240,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows
                 // Undo the maintenance mode started above, so a failed start leaves no state
                 // behind.
                 Controller.EndMaintenanceMode();
-                ScreenHelper.ShowInfoDialog(controller.TerminalShell, controller.DefaultDialogTitle, ModelTranslations.FormatMessage(MessagesKeys.MessageRobotBusy, new object[0]));
+                ScreenHelper.ShowInfoDialog(controller.TerminalShell, controller.DefaultDialogTitle, ModelTranslations.FormatMessage(MessagesKeys.MessageRobotBusy));
                 return false;
             }
 
