@@ -134,7 +134,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
             // The token is linked to the controller token, so a controller-wide cancel also
             // reaches this screen's tasks. Without a controller no token is created here.
-            CancellationToken = Telbezo.Palplus.PalPlusApi.Task.CancellationTokenSource.CreateLinkedTokenSource(controller.CancellationToken).Token;
+            CancellationToken = CancellationTokenSource.CreateLinkedTokenSource(controller.CancellationToken).Token;
         }
 
         /// <summary>
@@ -153,7 +153,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// <param name="e">Event arguments.</param>
         protected override void HandleScreenActivated(object sender, EventArgs e)
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller != null)
             {
                 CanBeEdited = false;
@@ -204,7 +204,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
         public override void HandleCancelRequested()
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller == null)
                 return;
 
@@ -235,7 +235,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
         private void MoveToEjectPositionAndChangeToolManuallyAsync()
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller == null)
                 return;
 
@@ -248,7 +248,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 // The continuations are posted to the synchronization context of the calling
                 // thread. Dialogs and view properties are therefore set on the thread that invoked
                 // this method, which must have a synchronization context.
-                var syncContext = TaskScheduler.FromCurrentSynchronizationContext();
+                var taskCompletionScheduler = TaskScheduler.FromCurrentSynchronizationContext();
 
                 var moveToEjectPosTask = workflowAssistant.CreateMoveToEjectPositionTask(RobotArmModel.GetRobotArm().GetReference());
                 // The continuations are attached before the task is started. Each handler skips
@@ -283,7 +283,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                     {
                         // do nothing
                     }
-                }, syncContext);
+                }, taskCompletionScheduler);
 
                 // enable asynchronous command execution 
                 if (AcquireResource(RobotArmModel))
@@ -313,7 +313,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// </summary>
         private void SetupMoveToEjectPositionView()
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller != null)
             {
                 // enable move button and execute action
@@ -330,7 +330,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// <param name="isToolMounted">If false only mounting is possible.</param>
         private void SetupChangeToolManuallyView(Boolean isToolMounted)
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller != null)
             {
                 // RSI arms get text that depends on the activity. All other arms get one generic
@@ -377,14 +377,14 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// </summary>
         private void MoveToHomeAndActivateNextPageAsync()
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller == null)
                 return;
 
             try
             {
                 var scheduler = GetAppropriateExecutor(RobotArmModel);
-                var syncContext = TaskScheduler.FromCurrentSynchronizationContext();
+                var taskCompletionScheduler = TaskScheduler.FromCurrentSynchronizationContext();
 
                 var moveHomeTask = workflowAssistant.CreateMoveToHomeTask();
                 moveHomeTask.ContinueWith(new Continuation<IActivityResultData>
@@ -427,7 +427,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                             controller.ActivateNextScreen();
                         }
                     }
-                }, syncContext);
+                }, taskCompletionScheduler);
 
                 // enable asynchronous command execution 
                 if (AcquireResource(RobotArmModel))
@@ -450,7 +450,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
         private void HomePlungerDriveAsync(Action nextAction)
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller == null)
                 return;
       
@@ -459,7 +459,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
             try
             {
-                var syncContext = TaskScheduler.FromCurrentSynchronizationContext();
+                var taskCompletionScheduler = TaskScheduler.FromCurrentSynchronizationContext();
 
                 // The eject axis is homed before every way off this screen (next, back and home).
                 // Only then does the caller's follow-up action run.
@@ -500,7 +500,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                             if (nextAction != null) nextAction();
                         }
                     }
-                }, syncContext);
+                }, taskCompletionScheduler);
 
                 // enable asynchronous command execution 
                 if (AcquireResource(RobotArmModel))
@@ -530,7 +530,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
         public override void HandleBackButtonPressed()
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller == null)
                 return;
 
@@ -552,7 +552,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
         public override void HandleHomeButtonPressed()
         {
-            Telbezo.Palplus.LocalTerminal.Application.Main.TerminalController controller = Controller;
+            TerminalController controller = Controller;
             if (controller == null)
                 return;
 

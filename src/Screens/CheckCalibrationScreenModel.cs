@@ -122,8 +122,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             }
 
             // A linked source, so cancelling the controller also cancels this screen's token.
-            var cts = CancellationTokenSource.CreateLinkedTokenSource(controller.CancellationToken);
-            this.CancellationToken = cts.Token;
+            this.CancellationToken = CancellationTokenSource.CreateLinkedTokenSource(controller.CancellationToken).Token;
             // Needs the controller's data service, so it is created only after the controller null
             // check above.
             this.workflowAssistant = new WorkflowAssistant(controller.MachineServices.DataService, this.RobotArmModel);

@@ -31,11 +31,9 @@ namespace Telbezo.Palplus.LocalTerminal.Application.UserActions
       {
          get
          {
-            var taskItems = installationScreenModel.TaskList;
-
             // Enabled only when every task is unavailable, not executable, or closed. An empty
             // task list also allows closing.
-            return taskItems.All(x => !x.IsAvailable || !x.IsExecutable || x.IsClosed);
+            return installationScreenModel.TaskList.All(x => !x.IsAvailable || !x.IsExecutable || x.IsClosed);
          }
       }
 
