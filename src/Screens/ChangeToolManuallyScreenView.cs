@@ -41,13 +41,11 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
 
         protected override void HandlePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // The property names are matched as literal strings, so renaming a base property stops
-            // this label from updating.
-            if (e.PropertyName.Equals("InfoText"))
+            if (e.PropertyName.Equals(ScreenModelBase.InfoTextChanged))
             {
                 infoTextLabel.Text = ChangeToolManuallyScreenModel.InfoText;
             }
-            else if (e.PropertyName.Equals("TitleText"))
+            else if (e.PropertyName.Equals(ScreenModelBase.TitleChanged))
             {
                 titledLabel.Title = ChangeToolManuallyScreenModel.Title;
                 titledLabel.Text = ChangeToolManuallyScreenModel.TitleDescription;

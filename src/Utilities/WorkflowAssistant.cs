@@ -90,7 +90,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Utilities
         /// </summary>
         public Task<IActivityResultData> CreateCalibrateDrivesTask(IEnumerable<MachineObjectReference> drives)
         {
-            return ActivityTaskScheduler.CreateActivityTask(drives.Select(drive => (IActivityData)new Activity(Activity.CalibrateDrive, drive)).ToList());
+            return ActivityTaskScheduler.CreateActivityTask(drives.Select(drive => new Activity(Activity.CalibrateDrive, drive)).ToList());
         }
 
         public Task<IActivityResultData> CreateMoveToTeachPointTask(MachineObjectReference teachObject)

@@ -43,10 +43,9 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows
             var referencePoint = dataService.GetMachineObject(RobotArmModel.ReferencePointReference);
             foreach (var tool in tools)
             {
-                var calibratedTool = tool;
                 AddPage(new TeachPositionScreenView(), new TeachPositionScreenModel(this, StatusText, referencePoint, position =>
                 {
-                    var update = dataService.GetMachineObject(calibratedTool.GetReference()).CreateUpdateObject();
+                    var update = dataService.GetMachineObject(tool.GetReference()).CreateUpdateObject();
                     update.SetValue("CalibrationLeftHead", RobotArmModel.TeachingReference - position);
                     dataService.SaveMachineObject(update);
                 })

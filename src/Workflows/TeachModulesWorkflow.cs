@@ -29,8 +29,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Workflows
         {
             foreach (var module in modules)
             {
-                var taughtModule = module;
-                AddPage(new TeachPositionScreenView(), new TeachPositionScreenModel(this, StatusText, module, position => SaveTeachPoint(taughtModule, position)) { RobotArmModel = RobotArmModel });
+                AddPage(new TeachPositionScreenView(), new TeachPositionScreenModel(this, StatusText, module, position => SaveTeachPoint(module, position)) { RobotArmModel = RobotArmModel });
             }
         }
     }
