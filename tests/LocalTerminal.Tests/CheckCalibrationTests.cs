@@ -9,7 +9,7 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Job 8: check the tool calibration, started by code.
+    /// Check the tool calibration, started by code.
     /// </summary>
     public class CheckCalibrationTests
     {

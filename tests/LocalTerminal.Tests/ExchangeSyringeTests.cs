@@ -10,7 +10,7 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Job 6: exchange the syringe manually from the module screen of an LSI arm.
+    /// Exchange the syringe manually from the module screen of an LSI arm.
     /// </summary>
     public class ExchangeSyringeTests
     {

@@ -11,7 +11,7 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Jobs 9-14 and 22: the installation screen, shown by code, and its settings tasks.
+    /// The installation screen, shown by code, and its settings tasks.
     /// </summary>
     public class InstallationScreenTests
     {

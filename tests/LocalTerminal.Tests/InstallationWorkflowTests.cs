@@ -13,7 +13,7 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Jobs 15-21: the installation workflows, started by code as the installation screen starts them.
+    /// The installation workflows, started by code as the installation screen starts them.
     /// </summary>
     public class InstallationWorkflowTests
     {

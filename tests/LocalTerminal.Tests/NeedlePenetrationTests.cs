@@ -12,7 +12,7 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Job 7: adjust the needle penetration depth, started by code.
+    /// Adjust the needle penetration depth, started by code.
     /// </summary>
     public class NeedlePenetrationTests
     {

@@ -9,7 +9,7 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Jobs 1-3: start on the home screen, browse the modules, the tool list.
+    /// Start on the home screen, browse the modules, the tool list.
     /// </summary>
     public class StartAndBrowseTests
     {

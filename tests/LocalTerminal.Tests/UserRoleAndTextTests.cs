@@ -8,7 +8,7 @@ using Xunit;
 namespace LocalTerminal.Tests
 {
     /// <summary>
-    /// Jobs 4 and 5: user role and password, text entry.
+    /// User role and password, text entry.
     /// </summary>
     public class UserRoleAndTextTests
     {
