@@ -44,7 +44,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
         /// <returns>Returns a numeric value of string</returns>
         private int NumericValue(ref string s)
         {
-            int a = 0;
+            int number = 0;
 
             // A null string throws here.
             IList<char> chars = new List<char>(s.Length);
@@ -57,8 +57,8 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
                 {
                     // All digits join into one number even when letters separate them, so "A1B2"
                     // yields 12; too many digits overflow int without a check.
-                    a *= 10;
-                    a += int.Parse(new string(c, 1));
+                    number *= 10;
+                    number += int.Parse(new string(c, 1));
 
                 }
                 else
@@ -68,7 +68,7 @@ namespace Telbezo.Palplus.LocalTerminal.Application.Screens
             }
             s = new string(chars.ToArray());
 
-            return a;
+            return number;
         }
     }
 }
